@@ -1,0 +1,9 @@
+using telmeRex.Services.Models;
+
+namespace telmeRex.Services.Contracts;
+
+public interface IPartnerService
+{
+    Task CallMeBackAsync(CallMeBackPartnersModel model);
+    Task JoinAsync(JoinPartnersModel model);
+}

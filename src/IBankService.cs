@@ -1,0 +1,9 @@
+using telmeRex.Services.Models;
+
+namespace telmeRex.Services;
+
+public interface IBankService
+{
+    IServiceSettings ServiceSettings { get; }
+    IBankServiceSettings BankServiceSettings { get; }
+}

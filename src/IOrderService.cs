@@ -1,0 +1,8 @@
+using telmeRex.MSSQL.Models;
+
+namespace telmeRex.Services;
+
+public interface IOrderService
+{
+    OrderStaff GetOrderById(string id);
+}

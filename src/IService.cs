@@ -1,0 +1,8 @@
+using telmeRex.Services.Models;
+
+namespace telmeRex.Services;
+
+public interface IService
+{
+    IServiceSettings ServiceSettings { get; }
+}

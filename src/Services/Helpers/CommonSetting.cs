@@ -1,0 +1,7 @@
+namespace telmeRex.Services.Helpers;
+
+public class CommonSetting
+{
+    public string SlackChanellPromoCreate { get; set; }
+    public string SlackUserPromoCreate { get; set; }
+}

@@ -1,0 +1,3 @@
+namespace telmeRex.Services;
+
+public interface IService;
