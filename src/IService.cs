@@ -2,7 +2,7 @@ using telmeRex.Services.Models;
 
 namespace telmeRex.Services;
 
-public interface IService
+public partial interface IService
 {
     IServiceSettings ServiceSettings { get; }
 }

@@ -1,3 +1,3 @@
 namespace telmeRex.Services;
 
-public interface IService;
+public partial interface IService;

@@ -21,6 +21,12 @@ namespace telmeRex.Services.Helpers
             return Guid.Parse(userId!);
         }
 
+        public int GetUserId()
+        {
+            var userId = _httpContextAccessor.HttpContext?.User.FindFirstValue("UserIntId");
+            return int.Parse(userId!);
+        }
+
         public string? GetRequestId()
         {
             return _httpContextAccessor.HttpContext?.TraceIdentifier;
