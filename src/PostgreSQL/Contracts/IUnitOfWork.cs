@@ -1,0 +1,6 @@
+namespace telmeRex.PostgreSQL.Restaurant.Contracts;
+
+public interface IUnitOfWork
+{
+    Task CommitAsync();
+}

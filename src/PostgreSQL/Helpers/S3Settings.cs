@@ -1,0 +1,6 @@
+namespace telmeRex.PostgreSQL.Restaurant.Helpers;
+
+public class S3Settings
+{
+    public string Bucket { get; set; }
+}
