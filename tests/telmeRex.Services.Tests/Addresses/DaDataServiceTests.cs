@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using telmeRex.Models.Address.Customer;
 using telmeRex.Services.Contracts;
 using telmeRex.Services.Helpers;
+using Xunit;
 
 namespace telmeRex.Services.Tests.Addresses;
 
