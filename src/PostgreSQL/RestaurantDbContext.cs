@@ -1,4 +1,6 @@
+using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
+using telmeRex.Models.Promo.Common;
 using telmeRex.PostgreSQL.Restaurant.Models;
 
 namespace telmeRex.PostgreSQL.Restaurant;
@@ -13,6 +15,8 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
     public DbSet<Manager> Managers => Set<Manager>();
     public DbSet<ManagerRestaurant> ManagerRestaurants => Set<ManagerRestaurant>();
     public DbSet<Zone> Zones => Set<Zone>();
+    public DbSet<Promo> Promos => Set<Promo>();
+    public DbSet<PromoSchedule> PromoSchedules => Set<PromoSchedule>();
 
     public static DbContextOptions<RestaurantDbContext> CreateOptions(string connectionString)
     {
@@ -27,5 +31,9 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
         modelBuilder.Entity<AllowedRestaurant>().HasKey(x => new { x.OrganisationId, x.RestaurantId });
         modelBuilder.Entity<ManagerRestaurant>().HasKey(x => new { x.ManagerId, x.RestaurantId });
         modelBuilder.Entity<Zone>().Property(x => x.Coordinates).HasColumnType("geometry(Polygon, 4326)");
+        modelBuilder.Entity<Promo>().Property(x => x.TypeData).HasColumnType("jsonb").HasConversion(
+            v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null), v => JsonSerializer.Deserialize<PromoTypeData>(v, (JsonSerializerOptions)null));
+        modelBuilder.Entity<Promo>().Property(x => x.ConditionData).HasColumnType("jsonb").HasConversion(
+            v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null), v => JsonSerializer.Deserialize<PromoConditionData>(v, (JsonSerializerOptions)null));
     }
 }

@@ -25,7 +25,7 @@ public class RestaurantPromoScheduleDto
 {
     public Guid Id { get; set; }
     public Guid PromoId { get; set; }
-    public DayOfWeek[] Days { get; set; }
+    public int[] Days { get; set; }
     public TimeOnly TimeFrom { get; set; }
     public TimeOnly TimeTo { get; set; }
     public bool IsDeleted { get; set; }

@@ -1,0 +1,33 @@
+using telmeRex.Models.Promo.Common;
+using telmeRex.Shared.Enums;
+
+namespace telmeRex.PostgreSQL.Restaurant.Models;
+
+public class Promo
+{
+    public Guid Id { get; set; }
+    public Guid RestaurantId { get; set; }
+    public Restaurant Restaurant { get; set; }
+    public DateTime DateFrom { get; set; }
+    public DateTime? DateTo { get; set; }
+    public PromoType Type { get; set; }
+    public PromoTypeData TypeData { get; set; }
+    public bool Distributing { get; set; }
+    public PromoConditionType ConditionType { get; set; }
+    public PromoConditionData ConditionData { get; set; }
+    public string ExceptionType { get; set; }
+    public string ExceptionData { get; set; }
+    public bool IsDeleted { get; set; }
+    public List<PromoSchedule> PromoSchedules { get; set; } = [];
+}
+
+public class PromoSchedule
+{
+    public Guid Id { get; set; }
+    public Guid PromoId { get; set; }
+    public Promo Promo { get; set; }
+    public int[] Days { get; set; } = [];
+    public TimeOnly TimeFrom { get; set; }
+    public TimeOnly TimeTo { get; set; }
+    public bool IsDeleted { get; set; }
+}
