@@ -13,6 +13,7 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
     public DbSet<Manager> Managers => Set<Manager>();
     public DbSet<ManagerRestaurant> ManagerRestaurants => Set<ManagerRestaurant>();
     public DbSet<Zone> Zones => Set<Zone>();
+    public DbSet<CustomerDeliveryAddress> CustomerDeliveryAddresses => Set<CustomerDeliveryAddress>();
 
     public static DbContextOptions<RestaurantDbContext> CreateOptions(string connectionString)
     {
