@@ -17,6 +17,7 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
     public DbSet<Zone> Zones => Set<Zone>();
     public DbSet<Promo> Promos => Set<Promo>();
     public DbSet<PromoSchedule> PromoSchedules => Set<PromoSchedule>();
+    public DbSet<CustomerDeliveryAddress> CustomerDeliveryAddresses => Set<CustomerDeliveryAddress>();
 
     public static DbContextOptions<RestaurantDbContext> CreateOptions(string connectionString)
     {
