@@ -1,6 +1,8 @@
+using NetTopologySuite.Geometries;
 using telmeRex.Models.AllowedRestaurant.Admin;
 using telmeRex.Models.Restaurant.Admin;
 using telmeRex.Models.Restaurant.Common;
+using telmeRex.Models.Restaurant.Customer;
 using telmeRex.Models.Schedule.Admin;
 using telmeRex.PostgreSQL.Restaurant.Helpers;
 using telmeRex.PostgreSQL.Restaurant.Models;
@@ -29,4 +31,8 @@ public interface IRestaurantRepository
     Task UpdateLogoAsync(Models.Restaurant restaurant, string fileName);
     Task UpdateBackgroundAsync(Models.Restaurant restaurant, string fileName);
     Task<RestaurantImage> CreateRestaurantImageAsync(Guid restaurantId, string fileName);
+    Task<PagedList<CustomerRestaurantDto>> GetRestaurantsAsync(CustomerRestaurantPageFilter filter, Guid organisationId, DateTime utcNow);
+    Task<CustomerRestaurantDetailsDto> GetRestaurantDetailsAsync(Guid id, Point point, DeliveryType deliveryType, Guid organisationId, DateTime utcNow);
+    Task<Zone> GetRestaurantZoneAsync(Guid restaurantId, Point point);
+    Task<bool> IsRestaurantAllowedAsync(Guid organisationId, Guid restaurantId);
 }

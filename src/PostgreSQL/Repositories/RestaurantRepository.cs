@@ -1,10 +1,13 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
+using NetTopologySuite.Geometries;
 using telmeRex.Models.AllowedRestaurant.Admin;
 using telmeRex.Models.Restaurant.Admin;
 using telmeRex.Models.Restaurant.Common;
+using telmeRex.Models.Restaurant.Customer;
 using telmeRex.Models.Schedule.Admin;
 using telmeRex.PostgreSQL.Restaurant.Contracts;
+using telmeRex.PostgreSQL.Restaurant.Extensions;
 using telmeRex.PostgreSQL.Restaurant.Helpers;
 using telmeRex.PostgreSQL.Restaurant.Models;
 using telmeRex.Services.Extensions;
@@ -205,6 +208,72 @@ public class RestaurantRepository(RestaurantDbContext context, IOptions<ImageSet
         _context.RestaurantImages.Add(image);
         await _context.SaveChangesAsync();
         return image;
+    }
+
+    public async Task<PagedList<CustomerRestaurantDto>> GetRestaurantsAsync(CustomerRestaurantPageFilter filter,
+        Guid organisationId, DateTime utcNow)
+    {
+        var restaurants = await AllowedRestaurants(organisationId).AsNoTracking()
+            .Include(x => x.RestaurantSchedules)
+            .OrderBy(x => x.Title)
+            .ToPagedListAsync(filter.Page, filter.Count);
+        return new PagedList<CustomerRestaurantDto>(
+            restaurants.Items.Select(x => Fill(new CustomerRestaurantDto(), x, utcNow)).ToList(),
+            restaurants.Total, filter.Page, filter.Count);
+    }
+
+    public async Task<CustomerRestaurantDetailsDto> GetRestaurantDetailsAsync(Guid id, Point point,
+        DeliveryType deliveryType, Guid organisationId, DateTime utcNow)
+    {
+        var restaurant = await AllowedRestaurants(organisationId).AsNoTracking()
+            .Include(x => x.RestaurantSchedules)
+            .FirstOrDefaultAsync(x => x.Id == id);
+        if (restaurant is null)
+        {
+            return null;
+        }
+
+        var details = Fill(new CustomerRestaurantDetailsDto(), restaurant, utcNow);
+        if (deliveryType == DeliveryType.Delivery)
+        {
+            var zone = await GetRestaurantZoneAsync(id, point);
+            details.DeliveryTime = zone?.DeliveryTime;
+            details.DeliveryPrice = zone?.Price;
+            details.MinOrderSum = zone?.MinOrderSum;
+        }
+
+        return details;
+    }
+
+    public Task<Zone> GetRestaurantZoneAsync(Guid restaurantId, Point point)
+    {
+        var location = new Point(point.X, point.Y) { SRID = 4326 };
+        return _context.Zones.AsNoTracking()
+            .Where(x => x.RestaurantId == restaurantId && !x.IsDeleted && x.Coordinates.Contains(location))
+            .OrderBy(x => x.Price)
+            .FirstOrDefaultAsync();
+    }
+
+    public Task<bool> IsRestaurantAllowedAsync(Guid organisationId, Guid restaurantId)
+    {
+        return _context.AllowedRestaurants.AnyAsync(x => x.OrganisationId == organisationId && x.RestaurantId == restaurantId);
+    }
+
+    private IQueryable<Models.Restaurant> AllowedRestaurants(Guid organisationId)
+    {
+        return Restaurants.Where(x => x.IsActive && !x.Brand.IsDeleted
+            && _context.AllowedRestaurants.Any(a => a.OrganisationId == organisationId && a.RestaurantId == x.Id));
+    }
+
+    private static T Fill<T>(T dto, Models.Restaurant restaurant, DateTime utcNow) where T : CustomerRestaurantDto
+    {
+        dto.Id = restaurant.Id;
+        dto.Title = restaurant.Title;
+        dto.Address = restaurant.Address;
+        dto.HasDelivery = restaurant.HasDelivery;
+        dto.HasTakeAway = restaurant.HasTakeAway;
+        dto.IsOpen = restaurant.RestaurantSchedules.IsRestaurantOpenForCustomer(restaurant.ToRestaurantTime(utcNow), 0);
+        return dto;
     }
 
     private static void ChangeSettings(Models.Restaurant restaurant, AdminRestaurantSettingsModel model)
