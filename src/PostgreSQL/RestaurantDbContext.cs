@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using telmeRex.PostgreSQL.Restaurant.Models;
 
@@ -13,6 +14,12 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
     public DbSet<Manager> Managers => Set<Manager>();
     public DbSet<ManagerRestaurant> ManagerRestaurants => Set<ManagerRestaurant>();
     public DbSet<Zone> Zones => Set<Zone>();
+    public DbSet<Menu> Menus => Set<Menu>();
+    public DbSet<Category> Categories => Set<Category>();
+    public DbSet<Dish> Dishes => Set<Dish>();
+    public DbSet<DishCategory> DishCategories => Set<DishCategory>();
+    public DbSet<DishParam> DishParams => Set<DishParam>();
+    public DbSet<DishAddition> DishAdditions => Set<DishAddition>();
 
     public static DbContextOptions<RestaurantDbContext> CreateOptions(string connectionString)
     {
@@ -27,5 +34,12 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
         modelBuilder.Entity<AllowedRestaurant>().HasKey(x => new { x.OrganisationId, x.RestaurantId });
         modelBuilder.Entity<ManagerRestaurant>().HasKey(x => new { x.ManagerId, x.RestaurantId });
         modelBuilder.Entity<Zone>().Property(x => x.Coordinates).HasColumnType("geometry(Polygon, 4326)");
+        modelBuilder.Entity<Category>().Property(x => x.Schedule).HasColumnType("jsonb").HasConversion(
+            x => JsonSerializer.Serialize(x, (JsonSerializerOptions)null),
+            x => JsonSerializer.Deserialize<List<CategorySchedule>>(x, (JsonSerializerOptions)null));
+        modelBuilder.Entity<DishCategory>().HasKey(x => new { x.DishId, x.CategoryId });
+        modelBuilder.Entity<DishAddition>().HasKey(x => new { x.ParentDishId, x.DishId });
+        modelBuilder.Entity<DishAddition>().HasOne(x => x.ParentDish).WithMany(x => x.Additions).HasForeignKey(x => x.ParentDishId);
+        modelBuilder.Entity<DishAddition>().HasOne(x => x.Dish).WithMany().HasForeignKey(x => x.DishId);
     }
 }

@@ -13,6 +13,7 @@ public interface IRestaurantRepository
     Task<Models.Restaurant[]> GetRestaurantsAsync(IEnumerable<Guid> ids, bool isTracking = false);
     Task<Models.Restaurant> GetRestaurantAsync(Guid id, bool isTracking = false);
     Task<bool> IsRestaurantExistAsync(Guid id);
+    Task<CommonRestaurantDto> FindRestaurantDtoAsync(Guid id);
     Task<bool> IsRestaurantsExistAsync(IEnumerable<Guid> ids);
     Task<bool> IsRestaurantManagerAsync(Guid restaurantId, Guid userId);
     Task<PagedList<CommonRestaurantDto>> GetAvailableRestaurantsAsync(int page, int count, string searchTerm, Guid? managerUserId);

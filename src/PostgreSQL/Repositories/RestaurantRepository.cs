@@ -52,6 +52,13 @@ public class RestaurantRepository(RestaurantDbContext context, IOptions<ImageSet
 
     public Task<bool> IsRestaurantExistAsync(Guid id) => Restaurants.AnyAsync(x => x.Id == id);
 
+    public Task<CommonRestaurantDto> FindRestaurantDtoAsync(Guid id)
+    {
+        return Restaurants.Where(x => x.Id == id)
+            .Select(x => new CommonRestaurantDto { Id = x.Id, Title = x.Title, Address = x.Address, IsActive = x.IsActive, TimeZone = x.TimeZone })
+            .FirstOrDefaultAsync();
+    }
+
     public async Task<bool> IsRestaurantsExistAsync(IEnumerable<Guid> ids)
     {
         var distinctIds = ids.Distinct().ToArray();

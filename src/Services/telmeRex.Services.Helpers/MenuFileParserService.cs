@@ -20,7 +20,6 @@ namespace telmeRex.Services.Helpers
 
         public List<RestaurantMenuImportItem> ParseFile(Stream file)
         {
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             using var package = new ExcelPackage(file);
             var worksheet = package.Workbook.Worksheets.FirstOrDefault();
             if (worksheet?.Dimension == null || worksheet.Dimension.End.Row < 2)

@@ -6,6 +6,7 @@ public class CommonRestaurantDto
     public string Title { get; set; }
     public string Address { get; set; }
     public bool IsActive { get; set; }
+    public string TimeZone { get; set; }
 }
 
 public class CommonRestaurantBrandDto
