@@ -1,6 +1,6 @@
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using telmeRex.Models.Promo.Common;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using telmeRex.PostgreSQL.Restaurant.Models;
 
 namespace telmeRex.PostgreSQL.Restaurant;
@@ -18,6 +18,12 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
     public DbSet<Promo> Promos => Set<Promo>();
     public DbSet<PromoSchedule> PromoSchedules => Set<PromoSchedule>();
     public DbSet<CustomerDeliveryAddress> CustomerDeliveryAddresses => Set<CustomerDeliveryAddress>();
+    public DbSet<Menu> Menus => Set<Menu>();
+    public DbSet<Category> Categories => Set<Category>();
+    public DbSet<Dish> Dishes => Set<Dish>();
+    public DbSet<DishCategory> DishCategories => Set<DishCategory>();
+    public DbSet<DishParam> DishParams => Set<DishParam>();
+    public DbSet<DishAddition> DishAdditions => Set<DishAddition>();
 
     public static DbContextOptions<RestaurantDbContext> CreateOptions(string connectionString)
     {
@@ -32,9 +38,19 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
         modelBuilder.Entity<AllowedRestaurant>().HasKey(x => new { x.OrganisationId, x.RestaurantId });
         modelBuilder.Entity<ManagerRestaurant>().HasKey(x => new { x.ManagerId, x.RestaurantId });
         modelBuilder.Entity<Zone>().Property(x => x.Coordinates).HasColumnType("geometry(Polygon, 4326)");
-        modelBuilder.Entity<Promo>().Property(x => x.TypeData).HasColumnType("jsonb").HasConversion(
-            v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null), v => JsonSerializer.Deserialize<PromoTypeData>(v, (JsonSerializerOptions)null));
-        modelBuilder.Entity<Promo>().Property(x => x.ConditionData).HasColumnType("jsonb").HasConversion(
-            v => JsonSerializer.Serialize(v, (JsonSerializerOptions)null), v => JsonSerializer.Deserialize<PromoConditionData>(v, (JsonSerializerOptions)null));
+        AsJson(modelBuilder.Entity<Promo>().Property(x => x.TypeData));
+        AsJson(modelBuilder.Entity<Promo>().Property(x => x.ConditionData));
+        AsJson(modelBuilder.Entity<Category>().Property(x => x.Schedule));
+        modelBuilder.Entity<DishCategory>().HasKey(x => new { x.DishId, x.CategoryId });
+        modelBuilder.Entity<DishAddition>().HasKey(x => new { x.ParentDishId, x.DishId });
+        modelBuilder.Entity<DishAddition>().HasOne(x => x.ParentDish).WithMany(x => x.Additions).HasForeignKey(x => x.ParentDishId);
+        modelBuilder.Entity<DishAddition>().HasOne(x => x.Dish).WithMany().HasForeignKey(x => x.DishId);
+    }
+
+    private static void AsJson<T>(PropertyBuilder<T> property)
+    {
+        property.HasColumnType("jsonb").HasConversion(
+            x => JsonSerializer.Serialize(x, (JsonSerializerOptions)null),
+            x => JsonSerializer.Deserialize<T>(x, (JsonSerializerOptions)null));
     }
 }
