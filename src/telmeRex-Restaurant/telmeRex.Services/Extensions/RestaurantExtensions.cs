@@ -20,7 +20,7 @@ namespace telmeRex.Services.Extensions
             return new AdminRestaurantDto()
             {
                 Id = restaurant.Id,
-                Brand = new Models.Restaurant.Common.CommonRestaurantBrandDto()
+                Brand = new telmeRex.Models.Restaurant.Common.CommonRestaurantBrandDto()
                 {
                     Id = restaurant.Brand.Id,
                     Title = restaurant.Brand.Title

@@ -1,0 +1,7 @@
+namespace telmeRex.MSSQL.Interfaces;
+
+public interface IUnitOfWork
+{
+    int Commit();
+    Task<int> CommitAsync();
+}

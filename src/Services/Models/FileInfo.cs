@@ -1,0 +1,3 @@
+namespace telmeRex.Services.Models;
+
+public class FileInfo;

@@ -1,0 +1,3 @@
+namespace telmeRex.API.Shared.Models.Payments;
+
+public class MultiCompensation;
