@@ -120,6 +120,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
         Assert.Equal("Street 1", Assert.Single(core.Customers.GetAllowedRestaurants(user.Name)).RestaurantAddress);
         Assert.True(core.Customers.CheckAllowedRestaurant(point.Id, user.Name));
         Assert.Equal("Gate 2", Assert.Single(core.Customers.GetClientAllowedJoinDeliveryAddresses(user.Name)).Address);
+        Assert.Throws<ArgumentNullException>(() => core.Customers.CheckAllowedRestaurant(0, user.Name));
     }
 
     [Fact]
