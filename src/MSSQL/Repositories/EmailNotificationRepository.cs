@@ -19,7 +19,10 @@ public class EmailNotificationRepository(CoreDbContext context)
     public EmailNotification AddNotification(int notificationId, string email, string body, string subject, string websiteDomain, Staff staff,
         int? orderId, string copyEmail, string hiddenCopyEmail, string replyTo, string fromEmail, string fromName, IEnumerable<ActionFile> files)
     {
-        return Add(notificationId, email, body, subject, websiteDomain, staff, orderId, copyEmail, hiddenCopyEmail, replyTo, fromEmail, fromName, files);
+        var notification = Build(notificationId, email, body, subject, websiteDomain, staff, orderId, copyEmail, hiddenCopyEmail, replyTo, fromEmail, fromName, files);
+        _context.EmailNotifications.Add(notification);
+        _context.SaveChanges();
+        return notification;
     }
 
     public async Task<EmailNotification> CreateCommonNotificationAsync(string email, string body, string subject, string websiteDomain,
@@ -29,15 +32,6 @@ public class EmailNotificationRepository(CoreDbContext context)
         var notification = Build(notificationId, email, body, subject, websiteDomain, staff, orderId, copyEmail, hiddenCopyEmail, replyTo, fromEmail, fromName, files);
         _context.EmailNotifications.Add(notification);
         await _context.SaveChangesAsync();
-        return notification;
-    }
-
-    private EmailNotification Add(int? notificationId, string email, string body, string subject, string websiteDomain, Staff staff,
-        int? orderId, string copyEmail, string hiddenCopyEmail, string replyTo, string fromEmail, string fromName, IEnumerable<ActionFile> files)
-    {
-        var notification = Build(notificationId, email, body, subject, websiteDomain, staff, orderId, copyEmail, hiddenCopyEmail, replyTo, fromEmail, fromName, files);
-        _context.EmailNotifications.Add(notification);
-        _context.SaveChanges();
         return notification;
     }
 
