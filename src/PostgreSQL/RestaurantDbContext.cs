@@ -24,6 +24,9 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
     public DbSet<DishCategory> DishCategories => Set<DishCategory>();
     public DbSet<DishParam> DishParams => Set<DishParam>();
     public DbSet<DishAddition> DishAdditions => Set<DishAddition>();
+    public DbSet<Order> Orders => Set<Order>();
+    public DbSet<OrderPosition> OrderPositions => Set<OrderPosition>();
+    public DbSet<OrderRating> OrderRatings => Set<OrderRating>();
 
     public static DbContextOptions<RestaurantDbContext> CreateOptions(string connectionString)
     {
@@ -38,6 +41,8 @@ public class RestaurantDbContext(DbContextOptions<RestaurantDbContext> options) 
         modelBuilder.Entity<AllowedRestaurant>().HasKey(x => new { x.OrganisationId, x.RestaurantId });
         modelBuilder.Entity<ManagerRestaurant>().HasKey(x => new { x.ManagerId, x.RestaurantId });
         modelBuilder.Entity<Zone>().Property(x => x.Coordinates).HasColumnType("geometry(Polygon, 4326)");
+        modelBuilder.Entity<Order>().Property(x => x.Coordinates).HasColumnType("geometry(Point, 4326)");
+        modelBuilder.Entity<Models.Restaurant>().OwnsOne(x => x.TakeAwaySettings);
         AsJson(modelBuilder.Entity<Promo>().Property(x => x.TypeData));
         AsJson(modelBuilder.Entity<Promo>().Property(x => x.ConditionData));
         AsJson(modelBuilder.Entity<Category>().Property(x => x.Schedule));

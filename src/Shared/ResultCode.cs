@@ -5,7 +5,7 @@ public enum ResultCode
     Success = 0,
     NoActiveCard = 1,
     HasNoDeliveryProduct = 2,
-    NotAllowedRestaurants = 3,
-    TamingCompensation = 4,
-    ExceedingLimit = 5
+    ExceedingLimit = 3,
+    NotAllowedRestaurants = 4,
+    TamingCompensation = 5
 }

@@ -1,4 +1,4 @@
-using telmeRex.API.Shared.Enums;
+using telmeRex.Shared.Enums;
 
 namespace telmeRex.MSSQL.Models;
 

@@ -17,9 +17,15 @@ public class Restaurant
     public string[] Kitchens { get; set; } = [];
     public bool IsActive { get; set; }
     public string Settings { get; set; }
+    public TakeAwaySettings TakeAwaySettings { get; set; }
     public bool IsDeleted { get; set; }
     public DateTime CreatedAt { get; set; }
     public DateTime UpdatedAt { get; set; }
     public List<RestaurantSchedule> RestaurantSchedules { get; set; } = [];
     public List<ManagerRestaurant> ManagerRestaurants { get; set; } = [];
+}
+
+public class TakeAwaySettings
+{
+    public int TakeAwayMinOrderSum { get; set; }
 }

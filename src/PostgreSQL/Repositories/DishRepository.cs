@@ -1,8 +1,10 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
+using telmeRex.Models.Dish.Common;
 using telmeRex.Models.Dish.Customer;
 using telmeRex.Models.Dish.Restaurant;
 using telmeRex.PostgreSQL.Restaurant.Contracts;
+using telmeRex.PostgreSQL.Restaurant.Extensions;
 using telmeRex.PostgreSQL.Restaurant.Helpers;
 using telmeRex.PostgreSQL.Restaurant.Models;
 using telmeRex.Services.Extensions;
@@ -52,6 +54,38 @@ public class DishRepository(RestaurantDbContext context, IOptions<ImageSettings>
     {
         var list = ids.ToArray();
         return _context.DishCategories.Where(x => list.Contains(x.DishId));
+    }
+
+    public IQueryable<DishCategory> GetDishCategories(IEnumerable<Guid> ids, Guid menuId)
+    {
+        return GetDishCategories(ids).Where(x => x.Category.MenuId == menuId);
+    }
+
+    public async Task<bool> IsValidCategoriesDishesScheduleAsync(IEnumerable<Guid> dishIds, DateTime date)
+    {
+        var ids = dishIds.Distinct().ToArray();
+        var categories = await GetDishCategories(ids).AsNoTracking()
+            .Select(x => new { x.DishId, x.Category })
+            .ToListAsync();
+        var time = TimeOnly.FromDateTime(date);
+        return ids.All(id => categories.Where(x => x.DishId == id).Select(x => x.Category).IsAvailableAt(date.DayOfWeek, time));
+    }
+
+    public async Task<DishCategoryItem[]> GetDishCategoryItemAsync(OrderPosition[] positions, Guid menuId)
+    {
+        var ids = positions.Select(x => x.DishId).ToArray();
+        var dishCategories = await GetDishCategories(ids, menuId).AsNoTracking()
+            .Include(x => x.Dish).Include(x => x.Category)
+            .ToListAsync();
+        return dishCategories.GroupBy(x => x.Dish.Id)
+            .Select(x => new DishCategoryItem
+            {
+                DishId = x.Key,
+                IsDeleted = x.First().Dish.IsDeleted,
+                IsHidden = x.First().Dish.IsHidden,
+                Categories = x.Select(c => c.Category).ToArray()
+            })
+            .ToArray();
     }
 
     public Task<Dish> GetDishAsync(Guid id, bool isTracking = false, bool fullInfo = false)

@@ -1,7 +1,0 @@
-namespace telmeRex.API.Shared.Enums;
-
-public enum OrderStatus
-{
-    New = 0,
-    Cancel = 2
-}
