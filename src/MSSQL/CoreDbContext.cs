@@ -50,6 +50,14 @@ public class CoreDbContext : DbContext
     public DbSet<EmailNotificationAttachment> EmailNotificationAttachments { get; set; }
     public DbSet<OrderStaff> OrderStaff { get; set; }
     public DbSet<CompensationRule> CompensationRules { get; set; }
+    public DbSet<Charge> Charges { get; set; }
+    public DbSet<DicOrderStaffStatus> DicOrderStaffStatuses { get; set; }
+    public DbSet<DicOrderType> DicOrderTypes { get; set; }
+    public DbSet<DicCateringPointType> DicCateringPointTypes { get; set; }
+    public DbSet<DicSpecialOfferType> DicSpecialOfferTypes { get; set; }
+    public DbSet<Cuisine> Cuisines { get; set; }
+    public DbSet<CateringPoint_Product> CateringPointProducts { get; set; }
+    public DbSet<CateringPointRating> CateringPointRatings { get; set; }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
@@ -59,6 +67,9 @@ public class CoreDbContext : DbContext
         modelBuilder.Entity<CompensationRule_CateringPoint>().HasKey(rc => new { rc.CompensationRuleId, rc.CateringPointId });
         modelBuilder.Entity<AlfaOrder>().HasOne(o => o.AlfaOrder_Bundle).WithOne().HasForeignKey<AlfaOrder_Bundle>(b => b.AlfaOrderId);
         modelBuilder.Entity<Staff>().HasMany(s => s.Users).WithOne(u => u.Staff).HasForeignKey(u => u.StaffId);
+        modelBuilder.Entity<DicOrderStaffStatus>().Property(d => d.Id).ValueGeneratedNever();
+        modelBuilder.Entity<DicOrderType>().Property(d => d.Id).ValueGeneratedNever();
+        modelBuilder.Entity<CateringPoint>().HasOne(cp => cp.CateringPoint_TakeAway).WithOne().HasForeignKey<CateringPoint_TakeAway>(t => t.CateringPointId);
         modelBuilder.Entity<Staff>().HasMany(s => s.BindingCards).WithOne().HasForeignKey(bc => bc.StaffId);
     }
 }

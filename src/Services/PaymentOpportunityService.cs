@@ -5,6 +5,7 @@ using telmeRex.MSSQL.Partial;
 using telmeRex.MSSQL.Repositories;
 using telmeRex.Services.Contracts;
 using telmeRex.Services.Models.Payments;
+using telmeRex.Shared.Enums;
 using telmeRex.Utils;
 
 namespace telmeRex.Services;
@@ -89,6 +90,33 @@ public class PaymentOpportunityService(
             ExceedingLimit = surcharge > (hasBindingCard && isFizik ? availableByPrivateLimit : 0),
             RestrictionCompensation = restrictionCompensation,
             RestrictionMaxBalance = restrictionMaxBalance
+        };
+    }
+
+    public PaymentOpportunityType GetPaymentOpportunity(Staff staff, DateTime localDate, decimal sum)
+    {
+        var decomposition = DecompositionForSumByBalancePeriod(staff, staff.ToUtc(localDate), sum);
+        if (decomposition.HaveAlfaDebt)
+        {
+            return PaymentOpportunityType.HasDebt;
+        }
+
+        if (decomposition.RestrictionCompensation || decomposition.RestrictionMaxBalance)
+        {
+            return PaymentOpportunityType.TimeRestriction;
+        }
+
+        return decomposition.ExceedingLimit ? PaymentOpportunityType.NotEnoughBalance : PaymentOpportunityType.Success;
+    }
+
+    public static string GetPaymentOpportunityMessage(PaymentOpportunityType paymentOpportunity)
+    {
+        return paymentOpportunity switch
+        {
+            PaymentOpportunityType.HasDebt => "Для оплаты необходимо погасить задолженность",
+            PaymentOpportunityType.TimeRestriction => "Оплата по DRALEFEN в это время недоступна",
+            PaymentOpportunityType.NotEnoughBalance => "Недостаточно средств для оплаты",
+            _ => null
         };
     }
 }

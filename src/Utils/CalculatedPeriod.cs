@@ -1,4 +1,5 @@
 using telmeRex.Shared.Enums;
+using telmeRex.Utils.EnumExtensions;
 
 namespace telmeRex.Utils;
 
@@ -22,6 +23,12 @@ public class CalculatedPeriod
             ChargeRule.Monthly => new CalculatedPeriod(day.AddDays(1 - day.Day), day.AddDays(1 - day.Day).AddMonths(1)),
             _ => new CalculatedPeriod(day, day.AddDays(1))
         };
+    }
+
+    public static CalculatedPeriod GetPeriodByType(DateTime date, PeriodType type)
+    {
+        var start = type == PeriodType.Month ? date.Date.AddDays(1 - date.Day) : date.Date;
+        return new CalculatedPeriod(start, type == PeriodType.Month ? start.AddMonths(1).AddDays(-1) : start);
     }
 
     private static CalculatedPeriod Week(DateTime day)

@@ -13,5 +13,7 @@ public enum CateringPointProductType : short
     BreakfastDelivery = 7,
     BreakfastTakeAway = 8,
     JoinDelivery = 9,
-    DeliveryAndVendingAndTakeAway = 10
+    DeliveryAndVendingAndTakeAway = 10,
+    Food = 11,
+    QrPayment = 12
 }

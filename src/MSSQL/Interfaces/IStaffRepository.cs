@@ -1,3 +1,4 @@
+using telmeRex.MSSQL.Dtos.Staff;
 using telmeRex.MSSQL.Models;
 using telmeRex.MSSQL.Models.NewCompensation;
 
@@ -7,9 +8,10 @@ public interface IStaffRepository
 {
     Staff GetStaff(int staffId);
     Staff GetStaffInclude(int staffId);
-    Staff GetStaffByUserName(string userName, bool include);
+    Staff GetStaffByUserName(string userName, bool trackChanges);
     Staff GetStaffByUserId(int userId, bool include);
     Staff GetStaffByCardId(long cardId);
+    Task<StaffWithClient> GetStaffWithClientByUserNameAsync(string userName, bool trackChanges);
     Task<Staff> GetStaffByNewUserIdAsync(Guid newUserId, bool include);
     decimal GetCurrentLimit(Staff staff, DateTime dateUtc);
     decimal GetCurrentLimitSums(Staff staff, out decimal compensationLimit, out decimal balanceLimit, out decimal? privateLimit, out decimal? organisationalLimit);

@@ -46,6 +46,15 @@ public class Transaction
     public decimal CompensationSum { get; set; }
     public decimal AccumulatedCompensationSum { get; set; }
     public decimal PurseSum { get; set; }
+    public decimal SurchargeSum { get; set; }
+    public byte Type { get; set; }
+    public long? CardId { get; set; }
+    public string DeviceId { get; set; }
+    public int? DeviceTransactionId { get; set; }
+    public int CreatedBy { get; set; }
+    public string ExternalId { get; set; }
+    public string ExternalDeviceId { get; set; }
+    public long? ParentTransactionId { get; set; }
     public bool IsOffline { get; set; }
     public bool IsFilled { get; set; }
     public DateTime DateTimeUtc { get; set; }

@@ -4,6 +4,9 @@ public class Client
 {
     public int Id { get; set; }
     public string FactAddress { get; set; }
+    public string LegalEntity { get; set; }
+    public string INN { get; set; }
+    public string OGRN { get; set; }
     public int? CityId { get; set; }
     public City City { get; set; }
     public int AccumulatedCompensationRule { get; set; }
@@ -29,6 +32,7 @@ public class City
 {
     public int Id { get; set; }
     public string Name { get; set; }
+    public int? TimeZone { get; set; }
 }
 
 public class ClientAccount
@@ -66,13 +70,13 @@ public class AllowedCateringPointClient
     public int CateringPointId { get; set; }
     public CateringPoint CateringPoint { get; set; }
     public short ProductId { get; set; }
+    public int? AllowedRestaurantsGroupId { get; set; }
+    public AllowedRestaurantsGroup AllowedRestaurantsGroup { get; set; }
     public DateTime? DeletedUtc { get; set; }
 }
 
-public class CateringPoint
+public class AllowedRestaurantsGroup
 {
     public int Id { get; set; }
-    public Guid NewId { get; set; }
-    public string Name { get; set; }
-    public string Address { get; set; }
+    public short ProductId { get; set; }
 }

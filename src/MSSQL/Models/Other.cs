@@ -1,4 +1,5 @@
 using telmeRex.API.Shared.Enums;
+using telmeRex.Utils;
 
 namespace telmeRex.MSSQL.Models;
 
@@ -53,27 +54,75 @@ public class EmailNotificationAttachment
 
 public record ActionFile(string FileName, byte[] Content);
 
-public enum OrderDeliveryType
-{
-    NotSet = 0,
-    Delivery = 1,
-    JoinDelivery = 2
-}
-
 public class OrderStaff
 {
     public int Id { get; set; }
     public int StaffId { get; set; }
+    public Staff Staff { get; set; }
     public OrderDeliveryType OrderType { get; set; }
     public int StatusId { get; set; }
+    public DicOrderStaffStatus Status { get; set; }
+    public int TypeId { get; set; }
+    public DicOrderType Type { get; set; }
+    public int? CateringPointId { get; set; }
+    public CateringPoint CateringPoint { get; set; }
+    public long? TransactionId { get; set; }
+    public Guid? ClosedOrderId { get; set; }
     public bool IsDeleted { get; set; }
+    public DateTime CreatedUtc { get; set; }
+    public DateTime OrderTimeUtc { get; set; }
+    public DateTime? EstimatedDeliveryOrderDateTimeUtc { get; set; }
     public DateTime? CommittedUtc { get; set; }
     public DateTime? UpdatedUtc { get; set; }
     public int? UpdatedBy { get; set; }
+    public string DeliveryAddress { get; set; }
+    public byte? Entrance { get; set; }
+    public short? Floor { get; set; }
+    public short? Apartment { get; set; }
+    public decimal? Discount { get; set; }
+    public ICollection<OrderStaffDish> Dishes { get; set; } = new List<OrderStaffDish>();
 
     public void SetStatus(int userId, OrderStatus status)
     {
         StatusId = (int)status;
         UpdatedBy = userId;
     }
+}
+
+public class OrderStaffDish
+{
+    public int Id { get; set; }
+    public int OrderStaffId { get; set; }
+    public string Name { get; set; }
+    public decimal Count { get; set; }
+    public string Weight { get; set; }
+    public decimal Price { get; set; }
+}
+
+public class DicOrderStaffStatus
+{
+    public int Id { get; set; }
+}
+
+public class DicOrderType
+{
+    public int Id { get; set; }
+
+    public enum Values
+    {
+        Inhouse = 0,
+        Delivery = 1,
+        ClientServing = 2,
+        Preorder = 3
+    }
+}
+
+public class Charge
+{
+    public int Id { get; set; }
+    public int StaffId { get; set; }
+    public DateTime DateTimeUtc { get; set; }
+    public decimal CompensationSum { get; set; }
+    public decimal OrganizationLimitSum { get; set; }
+    public decimal ResetAccumulatedCompensationSum { get; set; }
 }

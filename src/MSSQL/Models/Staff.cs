@@ -50,4 +50,14 @@ public class Staff
 
     [NotMapped]
     public BindingCard BindingStaffCard => BindingCards?.FirstOrDefault(bc => !bc.IsDeleted);
+
+    public DateTime ToLocal(DateTime dateTimeUtc)
+    {
+        return DateTime.SpecifyKind(dateTimeUtc, DateTimeKind.Utc).ToLocalTime();
+    }
+
+    public DateTime ToUtc(DateTime dateTimeLocal)
+    {
+        return DateTime.SpecifyKind(dateTimeLocal, DateTimeKind.Local).ToUniversalTime();
+    }
 }

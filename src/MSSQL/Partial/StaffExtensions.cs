@@ -5,11 +5,6 @@ namespace telmeRex.MSSQL.Partial;
 
 public static class StaffExtensions
 {
-    public static DateTime ToLocal(this Staff staff, DateTime dateTimeUtc)
-    {
-        return DateTime.SpecifyKind(dateTimeUtc, DateTimeKind.Utc).ToLocalTime();
-    }
-
     public static IEnumerable<short> GetProducts(this Staff staff)
     {
         var client = staff.Client;
@@ -38,6 +33,14 @@ public static class StaffExtensions
         if (client.IsRationDeliveryAllow)
         {
             products.Add(CateringPointProductType.RationDelivery);
+        }
+        if (client.IsCardTelmeRexAllow)
+        {
+            products.Add(CateringPointProductType.Food);
+        }
+        if (client.IsQRPaymentAllow)
+        {
+            products.Add(CateringPointProductType.QrPayment);
         }
 
         return products.Select(p => (short)p).ToList();

@@ -1,9 +1,10 @@
 using Microsoft.EntityFrameworkCore;
+using telmeRex.MSSQL.Interfaces;
 using telmeRex.MSSQL.Models;
 
 namespace telmeRex.MSSQL.Repositories;
 
-public class AlfaRepository(CoreDbContext context)
+public class AlfaRepository(CoreDbContext context) : IAlfaRepository
 {
     private readonly CoreDbContext _context = context;
 
@@ -31,5 +32,22 @@ public class AlfaRepository(CoreDbContext context)
         debtCount = orders.Count;
         firstDebtUtc = orders.Count == 0 ? null : orders.Min(o => o.CreatedUtc);
         return orders.Sum(o => o.AmountKop) / 100m;
+    }
+
+    public IEnumerable<GetAlfaOrderDebtsResult> GetAlfaOrderDebts(int staffId, bool onlyUnpaid, int secondsDebitProceed, DateTime nowUtc)
+    {
+        var createdBeforeUtc = nowUtc.AddSeconds(-secondsDebitProceed);
+        return _context.AlfaOrders
+            .Where(o => o.StaffId == staffId && (!onlyUnpaid || !o.IsPaid) && o.CreatedUtc <= createdBeforeUtc)
+            .SelectMany(o => o.AlfaOrder_Bundle.AlfaBundle.AlfaBundle_CartItem.Select(ci => ci.AlfaCartItem.TransactionId))
+            .Distinct()
+            .Select(id => new GetAlfaOrderDebtsResult { TransactionId = id })
+            .ToList();
+    }
+
+    public void SetPaid(AlfaOrder order)
+    {
+        order.IsPaid = true;
+        _context.SaveChanges();
     }
 }

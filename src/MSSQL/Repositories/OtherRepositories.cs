@@ -13,6 +13,16 @@ public class OrderStaffRepository(CoreDbContext context)
     {
         return _context.OrderStaff.FirstOrDefaultAsync(o => o.Id == orderId);
     }
+
+    public OrderStaff GetOrderById(int orderId)
+    {
+        return _context.OrderStaff.Include(o => o.Dishes).FirstOrDefault(o => o.Id == orderId);
+    }
+
+    public OrderStaff GetOrderByClosedOrderId(Guid closedOrderId)
+    {
+        return _context.OrderStaff.Include(o => o.Dishes).FirstOrDefault(o => o.ClosedOrderId == closedOrderId);
+    }
 }
 
 public class DayOffCalendarRepository(CoreDbContext context) : IDayOffCalendarRepository
@@ -23,6 +33,13 @@ public class DayOffCalendarRepository(CoreDbContext context) : IDayOffCalendarRe
     {
         var day = date.Date;
         var record = _context.DayOffCalendar.FirstOrDefault(d => d.Date == day);
+        return record?.IsDayOff ?? day.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday;
+    }
+
+    public async Task<bool> IsDayOffAsync(DateTime date)
+    {
+        var day = date.Date;
+        var record = await _context.DayOffCalendar.FirstOrDefaultAsync(d => d.Date == day);
         return record?.IsDayOff ?? day.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday;
     }
 }
@@ -60,15 +77,5 @@ public class UserPushTokenRepository(CoreDbContext context) : IUserPushTokenRepo
             .OrderBy(t => t.Id)
             .Select(t => new UserPushTokenDto { Id = t.Id, FCMToken = t.FcmToken, DeviceId = t.DeviceId, DeviceInfo = t.DeviceInfo })
             .ToListAsync();
-    }
-}
-
-public class CateringPointCoreRepository(CoreDbContext context) : ICateringPointCoreRepository
-{
-    private readonly CoreDbContext _context = context;
-
-    public Task<int> GetOldIdAsync(Guid newId)
-    {
-        return _context.CateringPoints.Where(cp => cp.NewId == newId).Select(cp => cp.Id).FirstOrDefaultAsync();
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using telmeRex.MSSQL.Dtos.Staff;
 using telmeRex.MSSQL.Interfaces;
 using telmeRex.MSSQL.Models;
 using telmeRex.MSSQL.Models.NewCompensation;
@@ -19,6 +20,7 @@ public class StaffRepository(CoreDbContext context) : IStaffRepository
                 .Include(s => s.Client).ThenInclude(c => c.ClientAccounts).ThenInclude(a => a.ClientGroup)
                 .Include(s => s.Client).ThenInclude(c => c.DeliveryAddresses)
                 .Include(s => s.Client).ThenInclude(c => c.AllowedCateringPointClients).ThenInclude(a => a.CateringPoint)
+                .Include(s => s.Client).ThenInclude(c => c.AllowedCateringPointClients).ThenInclude(a => a.AllowedRestaurantsGroup)
                 .Include(s => s.BindingCards)
                 .Include(s => s.Users).ThenInclude(u => u.User_Role)
                 .AsSplitQuery();
@@ -37,9 +39,9 @@ public class StaffRepository(CoreDbContext context) : IStaffRepository
         return Query(true).FirstOrDefault(s => s.Id == staffId);
     }
 
-    public Staff GetStaffByUserName(string userName, bool include)
+    public Staff GetStaffByUserName(string userName, bool trackChanges)
     {
-        return Query(include).FirstOrDefault(s => s.Users.Any(u => u.Name == userName && !u.IsDeleted));
+        return Query(trackChanges).FirstOrDefault(s => s.Users.Any(u => u.Name == userName && !u.IsDeleted));
     }
 
     public Staff GetStaffByUserId(int userId, bool include)
@@ -111,5 +113,18 @@ public class StaffRepository(CoreDbContext context) : IStaffRepository
         staff.UpdatedBy = userId;
         staff.DateUpdatedUtc = DateTime.UtcNow;
         _context.SaveChanges();
+    }
+
+    public Task<StaffWithClient> GetStaffWithClientByUserNameAsync(string userName, bool trackChanges)
+    {
+        return _context.Staff
+            .Where(s => s.Users.Any(u => u.Name == userName && !u.IsDeleted))
+            .Select(s => new StaffWithClient { Id = s.Id, IsMultiCompensation = s.IsMultiCompensation, СhargeOnWeekends = s.СhargeOnWeekends, Client = s.Client })
+            .FirstOrDefaultAsync();
+    }
+
+    public IEnumerable<Charge> GetChargesReport(int staffId, DateTime startUtc, DateTime endUtc)
+    {
+        return _context.Charges.Where(c => c.StaffId == staffId && c.DateTimeUtc >= startUtc && c.DateTimeUtc < endUtc).OrderBy(c => c.DateTimeUtc).ToList();
     }
 }

@@ -1,4 +1,6 @@
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
+using telmeRex.MSSQL.Dtos;
 using telmeRex.MSSQL.Models;
 
 namespace telmeRex.MSSQL.Repositories;
@@ -12,9 +14,9 @@ public class TransactionRepository(CoreDbContext context)
         return _context.Transactions.Where(t => t.StaffId == staffId && t.DateTimeUtc >= startUtc && t.DateTimeUtc < endUtc);
     }
 
-    public IEnumerable<Transaction> GetTransactionsInPeriod(int staffId, DateTime startUtc, DateTime endUtc)
+    public IQueryable<Transaction> GetTransactionsInPeriod(int staffId, DateTime startUtc, DateTime endUtc)
     {
-        return InPeriod(staffId, startUtc, endUtc).ToList();
+        return InPeriod(staffId, startUtc, endUtc);
     }
 
     public decimal GetTransactionsSumsInPeriod(
@@ -62,5 +64,110 @@ public class TransactionRepository(CoreDbContext context)
     public Task<decimal> GetTransactionCompensatedSumAsync(int staffId, DateTime startUtc, DateTime endUtc)
     {
         return InPeriod(staffId, startUtc, endUtc).SumAsync(t => t.CompensationSum);
+    }
+
+    public IEnumerable<TransactionListItem> GetTransactionsForStaff(string userName, int page, int limit, int? type, out int resultsCount)
+    {
+        var transactions = _context.Transactions
+            .Where(t => _context.Users.Any(u => u.Name == userName && !u.IsDeleted && u.StaffId == t.StaffId) && (type == null || t.Type == type));
+        resultsCount = transactions.Count();
+        var items = transactions
+            .Include(t => t.CateringPoint)
+            .OrderByDescending(t => t.DateTimeUtc)
+            .Skip((page - 1) * limit)
+            .Take(limit)
+            .ToList();
+        var ids = items.Select(t => t.Id).ToList();
+        var orders = _context.OrderStaff.Include(o => o.Dishes).Where(o => o.TransactionId != null && ids.Contains(o.TransactionId.Value)).ToList();
+        var unpaid = UnpaidAlfaTransactionIds(ids);
+
+        return items.Select(t => new TransactionListItem
+        {
+            Id = t.Id,
+            DateTimeUtc = t.DateTimeUtc,
+            DateCreatedUtc = t.DateCreatedUtc,
+            Type = t.Type,
+            CateringPointId = t.CateringPointId,
+            CateringPointName = t.CateringPoint?.Name,
+            CateringPointAddress = t.CateringPoint?.Address,
+            CateringPointLogo = t.CateringPoint?.LogoId,
+            Sum = t.Sum,
+            CompensationSum = t.CompensationSum,
+            SurchargeSum = t.SurchargeSum,
+            PurseSum = t.PurseSum,
+            IsPurseSumPaid = t.PurseSum != 0 && !unpaid.Contains(t.Id),
+            OrderItems = OrderItemsJson(orders.FirstOrDefault(o => o.TransactionId == t.Id))
+        }).ToList();
+    }
+
+    private static string OrderItemsJson(OrderStaff order)
+    {
+        return order == null || order.Dishes.Count == 0
+            ? null
+            : JsonConvert.SerializeObject(order.Dishes.Select(d => new Dictionary<string, string>
+            {
+                ["OrderItemName"] = d.Name,
+                ["OrderItemCount"] = ((int)d.Count).ToString(),
+                ["OrderItemPrice"] = d.Price.ToString(System.Globalization.CultureInfo.InvariantCulture)
+            }));
+    }
+
+    private HashSet<long> UnpaidAlfaTransactionIds(List<long> ids)
+    {
+        return _context.AlfaOrders
+            .Where(o => !o.IsPaid)
+            .SelectMany(o => o.AlfaOrder_Bundle.AlfaBundle.AlfaBundle_CartItem.Select(ci => ci.AlfaCartItem.TransactionId))
+            .Where(id => ids.Contains(id))
+            .ToHashSet();
+    }
+
+    public async Task<TransactionPeriodSummary> GetTransactionPeriodSummary(int staffId, DateTime startUtc, DateTime endUtc)
+    {
+        var transactions = await InPeriod(staffId, startUtc, endUtc).ToListAsync();
+        return new TransactionPeriodSummary
+        {
+            TotalSum = transactions.Sum(t => t.Sum),
+            TotalCompensationSum = transactions.Sum(t => t.CompensationSum),
+            TotalPurseSum = transactions.Sum(t => t.PurseSum)
+        };
+    }
+
+    public Task<Transaction[]> FindCancellationTransactionsAsync(long[] transactionIds)
+    {
+        return _context.Transactions
+            .Where(t => t.ParentTransactionId != null && transactionIds.Contains(t.ParentTransactionId.Value))
+            .ToArrayAsync();
+    }
+
+    public Task<Transaction> FindCancellationTransactionAsync(long? transactionId)
+    {
+        return _context.Transactions.FirstOrDefaultAsync(t => transactionId != null && t.ParentTransactionId == transactionId);
+    }
+}
+
+public class TransactionBaseRepository(CoreDbContext context)
+{
+    private readonly CoreDbContext _context = context;
+
+    public void Save(TransactionBase transaction)
+    {
+        var entity = new Transaction
+        {
+            DeviceId = transaction.DeviceId,
+            DeviceTransactionId = transaction.DeviceTransactionId,
+            CateringPointId = transaction.CateringPointId,
+            DateTimeUtc = transaction.DateTimeUtc,
+            StaffId = transaction.StaffId,
+            CardId = transaction.CardId,
+            Sum = transaction.Sum,
+            DateCreatedUtc = transaction.DateCreatedUtc,
+            Type = transaction.Type,
+            CreatedBy = transaction.CreatedBy,
+            ExternalId = transaction.ExternalId,
+            ExternalDeviceId = transaction.ExternalDeviceId
+        };
+        _context.Transactions.Add(entity);
+        _context.SaveChanges();
+        transaction.Id = entity.Id;
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Http;
+using telmeRex.MSSQL.Dtos.Restaurants;
 using telmeRex.Services.Models.Customer;
 
 namespace telmeRex.Services.Models;
@@ -153,12 +154,6 @@ public class AddressModel
 public class VacationDaysModel
 {
     public IEnumerable<PeriodModel> Vacations { get; set; }
-}
-
-public class PeriodModel
-{
-    public string From { get; set; }
-    public string To { get; set; }
 }
 
 public class CustomerAppConfig

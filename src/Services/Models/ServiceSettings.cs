@@ -26,3 +26,5 @@ public class ClientRestrictionSettings
     public int[] VkClientIds { get; set; } = [];
     public int[] JoinDeliveryClientIds { get; set; }
 }
+
+public interface IBankServiceSettings;

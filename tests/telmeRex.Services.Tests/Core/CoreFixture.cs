@@ -33,6 +33,8 @@ public class CoreFixture : IAsyncLifetime
         await context.Database.EnsureCreatedAsync();
         context.Roles.Add(new Role { Id = "CH" });
         context.DicNotifications.Add(new DicNotification { Id = 57, SubjectText = "Лимит изменён", MessageBody = "@CustomerName: @Header @Sum @Period" });
+        context.DicOrderStaffStatuses.AddRange(Enumerable.Range(0, 15).Select(id => new DicOrderStaffStatus { Id = id }));
+        context.DicOrderTypes.AddRange(Enum.GetValues<DicOrderType.Values>().Select(v => new DicOrderType { Id = (int)v }));
         await context.SaveChangesAsync();
     }
 

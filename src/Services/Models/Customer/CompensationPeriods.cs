@@ -1,9 +1,8 @@
+using telmeRex.MSSQL.Dtos.Restaurants;
 using telmeRex.MSSQL.Models.NewCompensation;
 using telmeRex.Utils;
 
 namespace telmeRex.Services.Models.Customer;
-
-public record TimePeriod(string From, string To);
 
 public class CompensationPeriods
 {
@@ -42,9 +41,18 @@ public class CompensationPeriodsWithRestaurants : CompensationPeriods
         return _rules.Where(r => r.CateringPoints.Count == 0 || r.CateringPoints.Any(cp => cp.CateringPointId == restaurantId)).ToList();
     }
 
-    public IEnumerable<TimePeriod> GetTimePeriods(int restaurantId)
+    public IEnumerable<PeriodModel> GetTimePeriods(int restaurantId)
     {
-        return GetRules(restaurantId).Select(r => new TimePeriod(r.TimeFrom?.ToString(@"hh\:mm"), r.TimeTo?.ToString(@"hh\:mm"))).ToList();
+        return GetRules(restaurantId).Select(r => new PeriodModel { From = r.TimeFrom?.ToString(@"hh\:mm"), To = r.TimeTo?.ToString(@"hh\:mm") }).ToList();
+    }
+
+    public void CheckPoints<T>(IEnumerable<T> points, bool chargeOnWeekends, DateTime staffNow, bool isDayOff, Action<T> lockPoint)
+        where T : IRestaurantItem
+    {
+        foreach (var point in points.Where(p => !IsAllowByNow(p.Id, isDayOff, staffNow, chargeOnWeekends)))
+        {
+            lockPoint(point);
+        }
     }
 
     public bool IsAllowByNow(int restaurantId, bool isDayOff, DateTime staffNow, bool chargeOnWeekends)

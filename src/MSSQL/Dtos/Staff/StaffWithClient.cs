@@ -1,0 +1,3 @@
+namespace telmeRex.MSSQL.Dtos.Staff;
+
+public class StaffWithClient : Models.Staff;

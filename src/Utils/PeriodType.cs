@@ -1,0 +1,7 @@
+namespace telmeRex.Utils.EnumExtensions;
+
+public enum PeriodType
+{
+    Day = 0,
+    Month = 1
+}
