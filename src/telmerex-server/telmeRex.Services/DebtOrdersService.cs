@@ -10,10 +10,33 @@ namespace telmeRex.Services
 {
     public class DebtOrdersService: Service
     {
-        public DebtOrdersService(IServiceSettings serviceSettings) : base(serviceSettings) { }
+        private readonly StaffRepository _staffRepository;
+        private readonly AlfaRepository _alfaRepository;
+        private readonly IAlfaAcquiringClient _alfaAcquiringClient;
+
+        public DebtOrdersService(IServiceSettings serviceSettings, StaffRepository staffRepository, AlfaRepository alfaRepository,
+            IAlfaAcquiringClient alfaAcquiringClient) : base(serviceSettings)
+        {
+            _staffRepository = staffRepository;
+            _alfaRepository = alfaRepository;
+            _alfaAcquiringClient = alfaAcquiringClient;
+        }
 
         public void RepayDebt(int staffId)
         {
+            var card = _staffRepository.GetStaffInclude(staffId)?.BindingStaffCard;
+            if (card == null)
+            {
+                return;
+            }
+
+            foreach (var order in _alfaRepository.GetDebtOrders(staffId, out _, out _, MSSQL.AlfaSettings.SecondsDebitProceed))
+            {
+                if (_alfaAcquiringClient.Charge(order.Id, order.AmountKop, card.PAN))
+                {
+                    _alfaRepository.SetPaid(order);
+                }
+            }
         }
     }
 }

@@ -1,0 +1,6 @@
+namespace telmeRex.Services;
+
+public interface IAlfaAcquiringClient
+{
+    bool Charge(int alfaOrderId, long amountKop, string cardPan);
+}
