@@ -1,12 +1,15 @@
 using System.Security.Claims;
+using BankStandIn;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using telmeRex.MSSQL;
 using telmeRex.MSSQL.Models;
 using telmeRex.MSSQL.Repositories;
 using telmeRex.Services.Helpers;
 using telmeRex.Services.Models;
+using telmeRex.Services.Models.Restaurants;
 using telmeRex.Utils;
 using Xunit;
 
@@ -80,6 +83,32 @@ public class CoreFixture : IAsyncLifetime
         return entity;
     }
 
+    public async Task<CateringPoint> AddPointAsync(string name, Action<CateringPoint> point = null)
+    {
+        var newPoint = new CateringPoint
+        {
+            Name = name,
+            Address = "Street 1",
+            PublishedDateUtc = DateTime.UtcNow,
+            City = new City { Name = "Moscow", TimeZone = 3 },
+            Products = [new CateringPoint_Product { ProductTypeId = 0 }]
+        };
+        point?.Invoke(newPoint);
+        return await AddAsync(newPoint);
+    }
+
+    public Task<User> AddUserOfPointsAsync(CateringPoint[] points, Action<Staff> staff = null, Action<Client> client = null)
+    {
+        return AddUserAsync(staff, c =>
+        {
+            c.IsCardTelmeRexAllow = true;
+            c.AllowedCateringPointClients = points
+                .Select(p => new AllowedCateringPointClient { CateringPointId = p.Id, AllowedRestaurantsGroup = new AllowedRestaurantsGroup() })
+                .ToList();
+            client?.Invoke(c);
+        });
+    }
+
     public static (int From, int To) MinutesExcludingNow()
     {
         return DateTime.Now.Hour >= 12 ? (60, 120) : (22 * 60, 23 * 60);
@@ -92,6 +121,14 @@ public sealed class Core : IDisposable
     public HttpContextAccessor HttpContextAccessor { get; } = new();
     public CustomerService Customers { get; }
     public PartnerService Partners { get; }
+    public TransactionService Transactions { get; }
+    public ReportsService Reports { get; }
+    public RestaurantsService Restaurants { get; }
+    public DebtOrdersService Debts { get; }
+    public CoreOrderService Orders { get; }
+    public AlfaAcquiringStandIn Bank { get; } = new();
+    public MemoryCache Cache { get; } = new(new MemoryCacheOptions());
+    public RestaurantServiceSettings RestaurantSettings { get; } = new();
 
     public Core(CoreFixture fixture)
     {
@@ -120,6 +157,14 @@ public sealed class Core : IDisposable
             new UserPushTokenRepository(Context),
             new CateringPointCoreRepository(Context));
         Partners = new PartnerService(fixture.Settings, emails);
+        var users = new UserRepository(Context);
+        Transactions = new TransactionService(fixture.Settings, transactions, users, new PaymentOpportunityService(staff, transactions, alfa, dayOff),
+            staff, new TransactionBaseRepository(Context), Customers);
+        Reports = new ReportsService(fixture.Settings, new JoinOrderStaffRepository(Context), transactions, staff, users, new ReportRepository(Context), alfa);
+        Restaurants = new RestaurantsService(fixture.Settings, Customers, staff, new CateringPointCoreRepository(Context), dayOff,
+            new FixedOptionsMonitor<RestaurantServiceSettings>(RestaurantSettings), Cache);
+        Debts = new DebtOrdersService(fixture.Settings, staff, alfa, Bank);
+        Orders = new CoreOrderService(fixture.Settings, new OrderStaffRepository(Context));
     }
 
     public void SignIn(User user)
@@ -134,7 +179,16 @@ public sealed class Core : IDisposable
         HttpContextAccessor.HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity(claims, "test")) };
     }
 
-    public void Dispose() => Context.Dispose();
+    public void Dispose()
+    {
+        Context.Dispose();
+        Cache.Dispose();
+    }
+}
+
+public class CoreOrderService(IServiceSettings settings, OrderStaffRepository orders) : OrderService(settings, orders)
+{
+    protected override OrderStaff GetOrderById<TOrderStaff>(int id) => OrderStaffRepository.GetOrderById(id);
 }
 
 public class FixedOptionsMonitor<T>(T value) : IOptionsMonitor<T>
