@@ -161,10 +161,7 @@ public class CateringPointCoreRepository(CoreDbContext context) : ICateringPoint
         {
             ChargeOnWeekends = chargeOnWeekends,
             IsMultiCompensationActive = isMultiCompensation,
-            CompensationPeriods = timePeriods,
-            LegalEntity = cateringPoint.LegalEntity,
-            Inn = cateringPoint.Inn,
-            Ogrn = cateringPoint.Ogrn
+            CompensationPeriods = timePeriods
         }, cateringPoint, Ratings(), null, null, staffLocalTime, websiteDomain);
     }
 

@@ -59,9 +59,6 @@ public class RestaurantDetails : RestaurantListInfo
     public bool ChargeOnWeekends { get; set; }
     public bool IsMultiCompensationActive { get; set; }
     public IEnumerable<PeriodModel> CompensationPeriods { get; set; }
-    public string LegalEntity { get; set; }
-    public string Inn { get; set; }
-    public string Ogrn { get; set; }
 }
 
 public class GetRestaurantListResult
