@@ -1,7 +1,9 @@
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using telmeRex.MSSQL.Dtos;
+using telmeRex.MSSQL.Interfaces;
 using telmeRex.MSSQL.Models;
+using telmeRex.Services.Contracts;
 
 namespace telmeRex.MSSQL.Repositories;
 
@@ -145,12 +147,20 @@ public class TransactionRepository(CoreDbContext context)
     }
 }
 
-public class TransactionBaseRepository(CoreDbContext context)
+public class TransactionBaseRepository(
+    CoreDbContext context,
+    IStaffRepository staffRepository,
+    IPaymentOpportunityService paymentOpportunityService)
 {
     private readonly CoreDbContext _context = context;
+    private readonly IStaffRepository _staffRepository = staffRepository;
+    private readonly IPaymentOpportunityService _paymentOpportunityService = paymentOpportunityService;
 
     public void Save(TransactionBase transaction)
     {
+        var staff = _staffRepository.GetStaffInclude(transaction.StaffId);
+        var decomposition = _paymentOpportunityService.DecompositionForSumByBalancePeriod(staff, transaction.DateTimeUtc, transaction.Sum);
+        var purseSum = decomposition.HaveCurrentBindingCard && decomposition.StaffAllowToBeFizik ? decomposition.Surcharge : 0;
         var entity = new Transaction
         {
             DeviceId = transaction.DeviceId,
@@ -160,6 +170,9 @@ public class TransactionBaseRepository(CoreDbContext context)
             StaffId = transaction.StaffId,
             CardId = transaction.CardId,
             Sum = transaction.Sum,
+            CompensationSum = transaction.Sum - decomposition.Surcharge,
+            PurseSum = purseSum,
+            SurchargeSum = decomposition.Surcharge - purseSum,
             DateCreatedUtc = transaction.DateCreatedUtc,
             Type = transaction.Type,
             CreatedBy = transaction.CreatedBy,

@@ -13,6 +13,7 @@ public class UserRepository(CoreDbContext context)
             .Include(u => u.Staff).ThenInclude(s => s.Client).ThenInclude(c => c.City)
             .Include(u => u.Staff).ThenInclude(s => s.Client).ThenInclude(c => c.AllowedCateringPointClients)
             .Include(u => u.Staff).ThenInclude(s => s.Users).ThenInclude(su => su.User_Role)
+            .Include(u => u.Staff).ThenInclude(s => s.BindingCards)
             .AsSplitQuery();
     }
 
@@ -28,7 +29,7 @@ public class UserRepository(CoreDbContext context)
 
     public User GetUserById(int userId)
     {
-        return _context.Users.FirstOrDefault(u => u.Id == userId);
+        return Query().FirstOrDefault(u => u.Id == userId);
     }
 
     public void SaveUserActivity(User user, bool isUserAgreementAccepted, bool hasSeenOnBoarding, bool hasSeenMobileOnBoarding, bool isNewUser)

@@ -158,8 +158,9 @@ public sealed class Core : IDisposable
             new CateringPointCoreRepository(Context));
         Partners = new PartnerService(fixture.Settings, emails);
         var users = new UserRepository(Context);
-        Transactions = new TransactionService(fixture.Settings, transactions, users, new PaymentOpportunityService(staff, transactions, alfa, dayOff),
-            staff, new TransactionBaseRepository(Context), Customers);
+        var opportunity = new PaymentOpportunityService(staff, transactions, alfa, dayOff);
+        Transactions = new TransactionService(fixture.Settings, transactions, users, opportunity,
+            staff, new TransactionBaseRepository(Context, staff, opportunity), Customers);
         Reports = new ReportsService(fixture.Settings, new JoinOrderStaffRepository(Context), transactions, staff, users, new ReportRepository(Context), alfa);
         Restaurants = new RestaurantsService(fixture.Settings, Customers, staff, new CateringPointCoreRepository(Context), dayOff,
             new FixedOptionsMonitor<RestaurantServiceSettings>(RestaurantSettings), Cache);

@@ -39,14 +39,22 @@ public class TransactionTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     public async Task C13_Payments()
     {
         var user = await fixture.AddUserAsync(client: c => c.IsQRPaymentAllow = true);
+        var fizik = await fixture.AddUserAsync(s => (s.Compensation, s.IsFizik, s.FizikLimit, s.BindingCards) = (300, true, 3000, [new BindingCard { PAN = "4111" }]));
         var point = await fixture.AddPointAsync("Pay cafe");
         using var core = fixture.Compose();
+        PaymentModel Payment(decimal sum, int? userId = null) => new() { CateringPointId = point.Id, Sum = sum, Type = (byte)TransactionType.Menu, UserId = userId };
 
-        var paid = Assert.IsType<PaymentResult>(core.Transactions.Pay(user.Name, new PaymentModel { CateringPointId = point.Id, Sum = 200, Type = (byte)TransactionType.Menu }));
-        var paidV3 = await core.Transactions.Pay_V3(user.Name, new PaymentModel { CateringPointId = point.Id, Sum = 100, Type = (byte)TransactionType.QrPayment });
+        var paid = Assert.IsType<PaymentResult>(core.Transactions.Pay(user.Name, Payment(150)));
+        var paidV3 = await core.Transactions.Pay_V3(user.Name, Payment(250));
+        var forFizik = Assert.IsType<PaymentResult>(core.Transactions.Pay(user.Name, Payment(400, fizik.Id)));
 
-        var stored = await fixture.NewContext().Transactions.Where(t => t.StaffId == user.StaffId).OrderBy(t => t.Id).ToListAsync();
-        Assert.Equal([(paid.TransactionId, 200m), (paidV3.TransactionId, 100m)], stored.Select(t => (t.Id, t.Sum)));
+        Assert.Equal(100m, core.Customers.GetBalance(user.Name).ActualBalance);
+        Assert.Contains("code = 400", core.Transactions.Pay(user.Name, Payment(200)).ToString());
+        await Assert.ThrowsAsync<ValidationParameterException>(() => core.Transactions.Pay_V3(user.Name, Payment(200)));
+        var stored = await fixture.NewContext().Transactions.Where(t => t.StaffId == user.StaffId || t.StaffId == fizik.StaffId).OrderBy(t => t.Id).ToListAsync();
+        Assert.Equal([(paid.TransactionId, 150m, 150m, 0m), (paidV3.TransactionId, 250m, 250m, 0m), (forFizik.TransactionId, 400m, 300m, 100m)],
+            stored.Select(t => (t.Id, t.Sum, t.CompensationSum, t.PurseSum)));
+        Assert.Equal(fizik.StaffId, stored[2].StaffId);
     }
 
     [Fact]
