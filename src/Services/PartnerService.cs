@@ -67,7 +67,8 @@ namespace telmeRex.Services {
 			}
 
 			var templateBytes = await File.ReadAllBytesAsync(templatePath);
-			using var ms = new MemoryStream(templateBytes, true);
+			using var ms = new MemoryStream();
+			ms.Write(templateBytes);
 
 			using (var wordDoc = WordprocessingDocument.Open(ms, true)) {
 				if (wordDoc.MainDocumentPart != null) {

@@ -29,7 +29,7 @@ public class CategoryRepository(RestaurantDbContext context) : ICategoryReposito
 
     public async Task<PagedList<CustomerCategoryDto>> GetCategoriesAsync(CustomerCategoryPageFilter filter, Guid menuId, string timeZone)
     {
-        var now = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, timeZone);
+        var now = string.IsNullOrEmpty(timeZone) ? DateTime.UtcNow : TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, timeZone);
         var time = TimeOnly.FromDateTime(now);
         var categories = await Categories.AsNoTracking().Where(x => x.MenuId == menuId)
             .OrderBy(x => x.Sort).ThenBy(x => x.Title).ToListAsync();

@@ -59,15 +59,16 @@ public class PromoRepository(RestaurantDbContext context) : IPromoRepository
             promos.Total, promos.Page, promos.Count);
     }
 
-    public Task<bool> HasManyIntersections(Guid restaurantId, DateTime? dateFrom, DateTime? dateTo, Guid? promoId,
+    public async Task<bool> HasManyIntersections(Guid restaurantId, DateTime? dateFrom, DateTime? dateTo, Guid? promoId,
         PeriodMode periodMode = PeriodMode.Period)
     {
-        var from = dateFrom ?? DateTime.UtcNow;
+        var from = dateFrom ?? await Promos.Where(x => x.Id == promoId).Select(x => (DateTime?)x.DateFrom).FirstOrDefaultAsync()
+            ?? DateTime.UtcNow;
         var to = periodMode == PeriodMode.Always ? null : dateTo;
-        return Promos.AnyAsync(x => x.RestaurantId == restaurantId
-                                    && (promoId == null || x.Id != promoId)
-                                    && (to == null || x.DateFrom <= to)
-                                    && (x.DateTo == null || x.DateTo >= from));
+        return await Promos.AnyAsync(x => x.RestaurantId == restaurantId
+                                          && (promoId == null || x.Id != promoId)
+                                          && (to == null || x.DateFrom <= to)
+                                          && (x.DateTo == null || x.DateTo >= from));
     }
 
     public async Task<bool> CreatePromoAsync(RestaurantPromoCreateModel model)

@@ -219,7 +219,13 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
         var legalName = "OOO Vkusno " + Guid.NewGuid().ToString("N")[..6];
 
         await core.Partners.CallMeBackAsync(new CallMeBackPartnersModel { Name = legalName, Email = "a@b.test", Phone = "+7 900" });
-        await core.Partners.JoinAsync(new JoinPartnersModel { LegalName = legalName, Inn = "7701234567", HeadName = "Sidorov", BankName = "Bank", WithNds = true, NdsRate = 20, Email = "boss@vkusno.test" });
+        await core.Partners.JoinAsync(new JoinPartnersModel
+        {
+            LegalName = legalName, Inn = "7701234567", HeadName = "Sidorov", BankName = "Bank", WithNds = true, NdsRate = 20, Email = "boss@vkusno.test",
+            RestaurantName = "Vkusno", Address = "Tverskaya 1", Site = "https://vkusno.test", Comment = "Lunches", ContactName = "Olga",
+            ContactPosition = "Manager", Phone = "+7 900 000-00-00", Kpp = "770101001", Ogrn = "1027700000000", LegalAddress = "Moscow, Tverskaya 1",
+            HeadPosition = "Director", Bik = "044525225", CorrespondentAccount = "30101810400000000225", SettlementAccount = "40702810900000000001"
+        });
 
         var mails = await fixture.NewContext().EmailNotifications.Include(n => n.Attachments).Where(n => n.Subject.EndsWith(legalName)).OrderBy(n => n.Id).ToListAsync();
         Assert.Equal(2, mails.Count);
@@ -231,6 +237,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
         Assert.Contains($"Наименование: {legalName}", text);
         Assert.Contains("ИНН: 7701234567", text);
         Assert.Contains("Ставка НДС: 20%", text);
+        Assert.Contains("40702810900000000001", text);
         Assert.DoesNotContain("@", text.Replace("boss@vkusno.test", ""));
     }
 }

@@ -188,6 +188,22 @@ public class MenuJobTests(PlatformFixture platform) : IClassFixture<PlatformFixt
     }
 
     [Fact]
+    public async Task The_customer_sees_the_menu_of_a_restaurant_with_no_time_zone()
+    {
+        var (_, restaurantId) = await _world.ManagedRestaurantAsync("No zone house");
+        await using (var context = _world.NewContext())
+        {
+            await context.Restaurants.Where(x => x.Id == restaurantId).ExecuteUpdateAsync(x => x.SetProperty(r => r.TimeZone, (string)null));
+        }
+
+        var menu = await _world.MenuAsync(restaurantId, DateTime.UtcNow.AddDays(-1), isActive: true);
+        var category = await _world.CategoryAsync(menu.Id, "Always");
+
+        var categories = await _world.CustomerCategories.GetCategoriesAsync(new CustomerCategoryPageFilter { RestaurantId = restaurantId });
+        Assert.Equal(category.Id, Assert.Single(categories.Items).Id);
+    }
+
+    [Fact]
     public async Task Legacy_menus_are_migrated_in_one_commit_or_not_at_all()
     {
         var restaurant = await platform.AddRestaurantAsync("Legacy house");

@@ -145,6 +145,20 @@ public class PromoTests(PlatformFixture platform) : IClassFixture<PlatformFixtur
     }
 
     [Fact]
+    public async Task Update_with_only_an_end_date_checks_intersections_from_the_kept_start()
+    {
+        var manager = Guid.NewGuid();
+        var restaurant = await platform.AddRestaurantAsync("End dates", manager);
+        platform.SignIn(manager, Guid.NewGuid());
+        var promo = await CreateOneAsync(restaurant.Id, Today.AddDays(30), Today.AddDays(40));
+        await CreateOneAsync(restaurant.Id, Today.AddDays(5), Today.AddDays(10));
+
+        var updated = await PromoService.UpdatePromoAsync(promo.Id, new RestaurantPromoUpdateModel { DateTo = Today.AddDays(41) });
+
+        Assert.Equal((Today.AddDays(30), Today.AddDays(41)), (updated.DateFrom, updated.DateTo.Value));
+    }
+
+    [Fact]
     public async Task Delete_gives_false_for_a_missing_promo_and_refuses_a_foreign_one()
     {
         var foreign = await platform.AddRestaurantAsync("Foreign deletes", Guid.NewGuid());
