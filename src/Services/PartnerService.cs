@@ -109,10 +109,13 @@ namespace telmeRex.Services {
 			}
 
 			var maxPlaceholderLength = map.Keys.Max(k => k.Length);
+			var offset = 0;
 			for (var i = 0; i < texts.Count; i++) {
+				var from = offset;
+				offset = 0;
 				var runs = new List<int>();
 				var builder = new StringBuilder();
-				for (var j = i; builder.Length < maxPlaceholderLength && j < texts.Count; j++) {
+				for (var j = i; builder.Length < from + maxPlaceholderLength && j < texts.Count; j++) {
 					runs.Add(j);
 					builder.Append(texts[j].Text);
 				}
@@ -122,8 +125,8 @@ namespace telmeRex.Services {
 				}
 
 				var combined = builder.ToString();
-				foreach (var (key, value) in map) {
-					var idx = combined.IndexOf(key, StringComparison.OrdinalIgnoreCase);
+				foreach (var (key, value) in map.OrderBy(p => (uint)combined.IndexOf(p.Key, from, StringComparison.OrdinalIgnoreCase))) {
+					var idx = combined.IndexOf(key, from, StringComparison.OrdinalIgnoreCase);
 					if (idx < 0) {
 						continue;
 					}
@@ -166,7 +169,8 @@ namespace telmeRex.Services {
 					}
 					texts[startRun].Text = prefix + value + suffix;
 
-					i = endRun - 1;
+					i = startRun - 1;
+					offset = texts[startRun].Text!.Length - suffix.Length;
 					break;
 				}
 			}

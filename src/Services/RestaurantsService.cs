@@ -129,7 +129,7 @@ public class RestaurantsService : Service
             Id = n.CateringPointId, 
             Name = n.CateringPoint.Name, 
             Address = n.CateringPoint.Address, 
-            DateTimeUtc = n.CateringPoint.PublishedDateUtc.Value.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
+            DateTimeUtc = DateTime.SpecifyKind(n.CateringPoint.PublishedDateUtc.Value, DateTimeKind.Utc).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
             Type = n.ProductTypeId,
             Logo = n.CateringPoint.LogoId == null 
                 ? ServiceSettings.WebsiteDomain + "/images/default_restaurant_logo_v2.png" 

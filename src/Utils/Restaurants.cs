@@ -14,7 +14,9 @@ public static class WorkingHours
 {
     public static bool IsOpen(TimeSpan? from, TimeSpan? to, DateTime localTime)
     {
-        return from == null || to == null || from <= localTime.TimeOfDay && localTime.TimeOfDay < to;
+        return from == null || to == null || (from <= to
+            ? from <= localTime.TimeOfDay && localTime.TimeOfDay < to
+            : from <= localTime.TimeOfDay || localTime.TimeOfDay < to);
     }
 
     public static string Text(TimeSpan? from, TimeSpan? to)

@@ -221,7 +221,7 @@ namespace telmeRex.Services
                 var regex2 = new Regex(@"^5[1-5].*$");
                 cardExpired =
                     !(regex1.IsMatch(bindingCard.PAN) || regex2.IsMatch(bindingCard.PAN))
-                        ? DateTime.ParseExact(bindingCard.Expiration, "yyyyMM", CultureInfo.InvariantCulture).AddMonths(-1) <= DateTime.UtcNow
+                        ? DateTime.ParseExact(bindingCard.Expiration, "yyyyMM", CultureInfo.InvariantCulture).AddMonths(1) < DateTime.UtcNow
                         : false;
             }
 
@@ -495,7 +495,7 @@ namespace telmeRex.Services
         public AvailableProductsModel GetAvailableProducts(string userName)
         {
             var user = _userRepository.GetUserByName(userName);
-            var client = user.Staff?.Client;
+            var client = user?.Staff?.Client;
             if (client == null)
             {
                 return null;
@@ -595,7 +595,7 @@ namespace telmeRex.Services
                     return new CardBalance
                     {
                         Sum = differenceSum > availableBalance ? availableBalance : differenceSum,
-                        ActualityDateUtc = actualizedMask.DateTimeUtc
+                        ActualityDateUtc = DateTime.SpecifyKind(actualizedMask.DateTimeUtc, DateTimeKind.Utc)
                     };
                 }
                 if (actualizedMask.UncommitedTransaction != null &&
@@ -607,7 +607,7 @@ namespace telmeRex.Services
                     return new CardBalance
                     {
                         Sum = balance > availableBalance ? availableBalance : balance,
-                        ActualityDateUtc = actualizedMask.DateTimeUtc
+                        ActualityDateUtc = DateTime.SpecifyKind(actualizedMask.DateTimeUtc, DateTimeKind.Utc)
                     };
                 }
             }
@@ -791,7 +791,8 @@ namespace telmeRex.Services
             string cardPan = bindingCard?.PAN;
 
             var debtOrders = _alfaRepository.GetDebtOrders(staff.Id, out decimal debtSum, out _, AlfaSettings.SecondsDebitProceed)
-                .SelectMany(ao => ao.AlfaOrder_Bundle?.AlfaBundle?.AlfaBundle_CartItem?.Select(ci => ci.AlfaCartItem?.Transaction))
+                .SelectMany(ao => ao.AlfaOrder_Bundle?.AlfaBundle?.AlfaBundle_CartItem?.Select(ci => ci.AlfaCartItem?.Transaction) ?? [])
+                .Where(t => t != null)
                 .Select(t =>
                 {
                     var debtOrder = new DebtOrder
@@ -891,8 +892,8 @@ namespace telmeRex.Services
                 throw new AccessDeniedException("User with new MultiCompensation cannot use this method API");
             }
 
-            DateTime.TryParseExact(sumDateTimeUtc, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture,
-                DateTimeStyles.RoundtripKind, out var sumDateTimeUtcDt);
+            var sumDateTimeUtcDt = DateTime.ParseExact(sumDateTimeUtc, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture,
+                DateTimeStyles.RoundtripKind);
             var sumDecompositionExData = _paymentOpportunityService.DecompositionForSumByBalancePeriod(staff, sumDateTimeUtcDt, sum);
 
             var result = new
@@ -1135,7 +1136,7 @@ namespace telmeRex.Services
 
                 var sb = new StringBuilder($"Оплата по DRALEFEN сейчас не доступна, поскольку работодатель " +
                     $"установил ограничения на траты с {timeFrom} до {timeEnd}");
-                if (!staff.CompensationOnWeekends || staff.AccumulatedCompensationSum > 0)
+                if (!staff.CompensationOnWeekends && staff.AccumulatedCompensationSum <= 0)
                 {
                     sb.Append(" по рабочим дням");
                 }

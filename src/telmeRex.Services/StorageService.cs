@@ -20,7 +20,7 @@ public class StorageService : IStorageService
 
     public async Task SaveFileAsync(Stream stream, string path)
     {
-        await using var fs = new FileStream(path, FileMode.OpenOrCreate);
+        await using var fs = new FileStream(path, FileMode.Create);
         await stream.CopyToAsync(fs);
     }
 

@@ -59,8 +59,8 @@ public class TransactionService(
                 return new TransactionModel
                 {
                     Id = t.Id,
-                    DateTimeUtc = t.DateTimeUtc.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
-                    DateCreatedUtc = t.DateCreatedUtc.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
+                    DateTimeUtc = DateTime.SpecifyKind(t.DateTimeUtc, DateTimeKind.Utc).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
+                    DateCreatedUtc = DateTime.SpecifyKind(t.DateCreatedUtc, DateTimeKind.Utc).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
                     Type = t.Type,
                     CateringPointId = t.CateringPointId,
                     CateringPointName = t.CateringPointName,

@@ -41,11 +41,12 @@ namespace telmeRex.Services
             }
             var notification = _emailNotificationRepository.GetNotificationTemplate((int)type);
             var messageBody = new StringBuilder(_emailNotificationRepository.GetMessageBody(notification.Id));
-            var dayOfWeek = Common.FirstCharToUpper(Convertion.GetRussianDayOfWeek(order.OrderTimeUtc.Date.DayOfWeek));
-            var subj = notification.SubjectText.Replace("@DayOfWeek", dayOfWeek).Replace("@OrderDate", order.OrderTimeUtc.Date.ToString("d"));
+            var orderDate = staff.ToLocal(order.OrderTimeUtc).Date;
+            var dayOfWeek = Common.FirstCharToUpper(Convertion.GetRussianDayOfWeek(orderDate.DayOfWeek));
+            var subj = notification.SubjectText.Replace("@DayOfWeek", dayOfWeek).Replace("@OrderDate", orderDate.ToString("d"));
             messageBody.Replace("@CustomerName", staff.FullName);
             messageBody.Replace("@DayOfWeek", dayOfWeek);
-            messageBody.Replace("@OrderDate", order.OrderTimeUtc.Date.ToString("d"));
+            messageBody.Replace("@OrderDate", orderDate.ToString("d"));
             _emailNotificationRepository.AddNotification((int)type, staff.Email, messageBody.ToString(), subj, ServiceSettings.WebsiteDomain, staff, null, null, order);
 
             var user = order.Staff?.Users.FirstOrDefault();

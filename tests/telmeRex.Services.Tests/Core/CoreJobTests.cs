@@ -77,6 +77,9 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
         var name = Path.GetFileName(url);
         Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(fixture.AvatarPath, name)));
         Assert.Equal(Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes)) + ".png", name);
+        await File.WriteAllTextAsync(Path.Combine(fixture.AvatarPath, "old.png"), "a longer old picture");
+        await new StorageService().SaveFileAsync(new MemoryStream(bytes), fixture.AvatarPath, "old.png");
+        Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(fixture.AvatarPath, "old.png")));
 
         await core.Customers.DeleteAvatarAsync(user.Name);
         Assert.False(File.Exists(Path.Combine(fixture.AvatarPath, name)));

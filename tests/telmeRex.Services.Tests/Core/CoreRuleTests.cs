@@ -87,6 +87,16 @@ public class CoreRuleTests(CoreFixture fixture) : IClassFixture<CoreFixture>
         Assert.Equal((startUtc.ToString(format), end.ToUniversalTime().ToString(format)), (account.PeriodStartUtc, account.PeriodEndUtc));
     }
 
+    [Fact]
+    public async Task Card_is_not_expired_before_the_end_of_its_expiry_month()
+    {
+        var expiration = DateTime.UtcNow.AddMonths(1).ToString("yyyyMM");
+        var user = await fixture.AddUserAsync(s => s.BindingCards = [new BindingCard { PAN = "2200********0001", Expiration = expiration }]);
+        using var core = fixture.Compose();
+
+        Assert.Equal((false, false), (core.Customers.Get(user.Name).BankCardHasExpired, (await core.Customers.GetV3Async(user.Name)).BankCardHasExpired));
+    }
+
     [Theory]
     [InlineData("no staff", typeof(UserNullParameterException), "1")]
     [InlineData("product off", typeof(AccessDeniedException), "2")]

@@ -24,6 +24,7 @@ public class DebtAndOrderTests(CoreFixture fixture) : IClassFixture<CoreFixture>
             core.Bank.SetPaid(orders[0].Id);
         }
 
+        Assert.Empty(core.Customers.GetBankSettings(user.Name).DebtOrders);
         core.Debts.RepayDebt(user.StaffId!.Value);
 
         Assert.Equal([(orders[0].Id, 15000L, "4111********1111"), (orders[1].Id, 5000L, "4111********1111")], core.Bank.Charges);

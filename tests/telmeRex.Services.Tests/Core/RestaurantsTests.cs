@@ -73,6 +73,17 @@ public class RestaurantsTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
+    public async Task Restaurant_open_past_midnight_is_open()
+    {
+        var from = TimeSpan.FromMinutes(Math.Floor(DateTime.Now.TimeOfDay.TotalMinutes));
+        var point = await fixture.AddPointAsync("Night bar", p => (p.WorkTimeFrom, p.WorkTimeTo) = (from, TimeSpan.FromMinutes((from.TotalMinutes + 1439) % 1440)));
+        var user = await fixture.AddUserOfPointsAsync([point]);
+        using var core = fixture.Compose();
+
+        Assert.True(Assert.Single(await core.Restaurants.GetRestaurantsListV3Async(user.Name, new RestaurantListFilter())).IsOpen);
+    }
+
+    [Fact]
     public void Rating_is_between_1_and_5()
     {
         using var core = fixture.Compose();

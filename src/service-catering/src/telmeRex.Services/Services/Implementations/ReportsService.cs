@@ -96,7 +96,7 @@ public class ReportsService : Service, IReportsService
             TotalPersonalLimitSpentSum = allPurseSum,
             Items = transactions.Select(t => new SpendingReportItemModel
             {
-                Date = t.DateTimeUtc.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
+                Date = DateTime.SpecifyKind(t.DateTimeUtc, DateTimeKind.Utc).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
                 CompensationSpentSum = t.Sum - t.PurseSum,
                 PersonalLimitSpentSum = t.PurseSum,
                 RestaurantId = t.CateringPointId,
@@ -120,7 +120,7 @@ public class ReportsService : Service, IReportsService
 
         return charges.Select(c => new ChargeReportItemModel
         {
-            Date = c.DateTimeUtc.ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
+            Date = DateTime.SpecifyKind(c.DateTimeUtc, DateTimeKind.Utc).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"),
             CompensationChargedSum = c.CompensationSum,
             OrganizationLimitChargedSum = c.OrganizationLimitSum,
             ResetAccumulatedCompensationSum = c.ResetAccumulatedCompensationSum
