@@ -109,7 +109,7 @@ public class RestaurantPromoService : IRestaurantPromoService
                 , _commonSetting.Value.SlackChanellPromoCreate
                 , _commonSetting.Value.SlackUserPromoCreate);     
         }
-        return null;
+        return result ? null : exceptionList;
     }
 
     /// <summary>

@@ -22,7 +22,8 @@ public class AdminImageService(
         var restaurant = await GetRestaurantAsync(id);
 
         var fileName = FileHelper.GetFileName(id, "logo", model.File.FileName);
-        await _s3Service.UploadFileAsync(model.File.OpenReadStream(), fileName);
+        await using var stream = model.File.OpenReadStream();
+        await _s3Service.UploadFileAsync(stream, fileName);
 
         await _repo.UpdateLogoAsync(restaurant, fileName);
     }
@@ -32,7 +33,8 @@ public class AdminImageService(
         var restaurant = await GetRestaurantAsync(id);
 
         var fileName = FileHelper.GetFileName(id, "background", model.File.FileName);
-        await _s3Service.UploadFileAsync(model.File.OpenReadStream(), fileName);
+        await using var stream = model.File.OpenReadStream();
+        await _s3Service.UploadFileAsync(stream, fileName);
 
         await _repo.UpdateBackgroundAsync(restaurant, fileName);
     }

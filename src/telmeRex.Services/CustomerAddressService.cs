@@ -28,7 +28,7 @@ public class CustomerAddressService(
         var customerId = _userAccessor.GetUserGuid();
 
         var isAddressExists = await _customerAddressRepo
-            .IsAddressExistAsync(customerId, deliveryAddress.City, deliveryAddress.Street);
+            .IsAddressExistAsync(customerId, deliveryAddress.City, deliveryAddress.Street, deliveryAddress.House, deliveryAddress.Flat);
 
         if (isAddressExists)
         {
@@ -46,7 +46,7 @@ public class CustomerAddressService(
         Validate(id, existDeliveryAddressDbo, customerId);
 
         var isAddressExists = await _customerAddressRepo
-            .IsAddressExistAsync(customerId, newDeliveryAddress.City, newDeliveryAddress.Street, id);
+            .IsAddressExistAsync(customerId, newDeliveryAddress.City, newDeliveryAddress.Street, newDeliveryAddress.House, newDeliveryAddress.Flat, id);
 
         if (isAddressExists)
         {

@@ -507,12 +507,12 @@ public class CustomerOrderService : ICustomerOrderService
             }
         }
 
-        var result = from dishItem in items
-            join dishStateDb in dishDb on dishItem.Id equals dishStateDb.Id
+        var result = from dishItem in items.GroupBy(x => x.Id)
+            join dishStateDb in dishDb.DistinctBy(x => x.Id) on dishItem.Key equals dishStateDb.Id
             select new CustomerOrderPositionItem
             {
                 DishId = dishStateDb.Id,
-                Count = dishItem.Count,
+                Count = dishItem.Sum(x => x.Count),
                 Price = dishStateDb.Price,
                 Title = dishStateDb.Title
             };

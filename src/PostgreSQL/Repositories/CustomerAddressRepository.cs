@@ -21,10 +21,10 @@ public class CustomerAddressRepository(RestaurantDbContext context) : ICustomerA
             .ToArrayAsync();
     }
 
-    public Task<bool> IsAddressExistAsync(Guid customerId, string city, string street, Guid? exceptId = null)
+    public Task<bool> IsAddressExistAsync(Guid customerId, string city, string street, string house, string flat, Guid? exceptId = null)
     {
         return _context.CustomerDeliveryAddresses.AnyAsync(x =>
-            x.CustomerId == customerId && x.City == city && x.Street == street && x.Id != exceptId);
+            x.CustomerId == customerId && x.City == city && x.Street == street && x.House == house && x.Flat == flat && x.Id != exceptId);
     }
 
     public async Task<Guid> CreateDeliveryAddressAsync(Guid customerId, CustomerDeliveryAddressDto model)

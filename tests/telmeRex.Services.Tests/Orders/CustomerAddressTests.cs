@@ -32,6 +32,7 @@ public class CustomerAddressTests(PlatformFixture platform) : IClassFixture<Plat
         platform.SignIn(Guid.NewGuid(), Guid.NewGuid());
         var first = await Service.CreateDeliveryAddressAsync(new CustomerDeliveryAddressDto { City = "Kazan", Street = "Baumana" });
         var second = await Service.CreateDeliveryAddressAsync(new CustomerDeliveryAddressDto { City = "Kazan", Street = "Pushkina" });
+        await Service.CreateDeliveryAddressAsync(new CustomerDeliveryAddressDto { City = "Kazan", Street = "Baumana", House = "5" });
 
         Assert.Equal("0147", (await Assert.ThrowsAsync<ValidationParameterException>(() =>
             Service.CreateDeliveryAddressAsync(new CustomerDeliveryAddressDto { City = "Kazan", Street = "Baumana" }))).Code);

@@ -48,7 +48,8 @@ public class OrderTests(PlatformFixture platform, CoreFixture coreFixture) : ICl
         var managerId = Guid.NewGuid();
         var restaurant = await platform.AddRestaurantAsync("Orders", managerId);
         var category = new Category { Title = "Hot", Menu = new Menu { RestaurantId = restaurant.Id, IsActive = true, DateFrom = DateTime.UtcNow.AddDays(-1) } };
-        var soup = new Dish { Title = "Borscht", Price = 25050, DishCategories = [new DishCategory { Category = category }] };
+        var old = new Category { Title = "Old", IsDeleted = true, Menu = category.Menu };
+        var soup = new Dish { Title = "Borscht", Price = 25050, DishCategories = [new DishCategory { Category = category }, new DishCategory { Category = old }] };
         var pie = new Dish { Title = "Pie", Price = 9900, DishCategories = [new DishCategory { Category = category }] };
         platform.Context.AddRange(soup, pie, new RestaurantSchedule
         {
@@ -93,8 +94,8 @@ public class OrderTests(PlatformFixture platform, CoreFixture coreFixture) : ICl
         var (restaurant, soup, pie, _) = await AddRestaurantWithMenuAsync();
         SignIn(await NewCustomerAsync());
 
-        var draft = await Customer.CreateOrderAsync(Draft(restaurant.Id, soup));
-        Assert.Equal((soup.Id, 25050m, 2), (Assert.Single(draft.Positions).DishId, draft.Positions.Single().Price, draft.Positions.Single().Count));
+        var draft = await Customer.CreateOrderAsync(Draft(restaurant.Id, soup, soup));
+        Assert.Equal((soup.Id, 25050m, 4), (Assert.Single(draft.Positions).DishId, draft.Positions.Single().Price, draft.Positions.Single().Count));
         Assert.Equal("Черновик", draft.OrderStatus.Message);
 
         await Customer.UpdateOrderAsync(draft.Id, new CustomerOrderUpdateModel { Date = _noon, Address = "Arbat 2" });

@@ -66,6 +66,7 @@ public class PromoTests(PlatformFixture platform) : IClassFixture<PlatformFixtur
         platform.SignIn(manager, Guid.NewGuid());
 
         Assert.Null(await PromoService.CreatePromosAsync(Discount(Today.AddDays(10), Today.AddDays(20), first.Id, second.Id)));
+        Assert.NotNull(await PromoService.CreatePromosAsync(Discount(Today.AddDays(10), Today.AddDays(20))));
 
         var message = Assert.Single(_slack.Messages);
         Assert.Equal(("#promos", "promo-bot", "Bearer xoxb-test"), (message.Channel, message.Username, message.Authorization));
