@@ -570,14 +570,14 @@ namespace telmeRex.Services
 
             decimal currentLimit = _staffRepository.GetCurrentLimit(staff, dateUtc);
             var activePeriod = CalculatedPeriod.GetPeriodByRuleWithTimeUtc(dateUtc.ToLocalTime(), staff.ChargeRuleEnum);
-            var actualizedMask = _cardsRepository.GetMasksAfterNewPeriodOrBalanceChange(staff, activePeriod.Start);
+            var actualizedMask = _cardsRepository.GetMasksAfterNewPeriodOrBalanceChange(staff, activePeriod.Start.ToUniversalTime());
             decimal spentSum = _transactionRepository.GetTransactionSumInPeriod(staff.Id,
-                activePeriod.Start, activePeriod.End);
+                activePeriod.Start.ToUniversalTime(), activePeriod.End.ToUniversalTime());
 
             if (staff.ChargeRuleEnum == ChargeRule.Daily && _dayOffCalendarRepository.IsDayOff(dateUtc.ToLocalTime()) && !staff.CompensationOnWeekends)
             {
                 spentSum = _transactionRepository.GetTransactionSurchargeSumInPeriod(staff.Id,
-                activePeriod.Start, activePeriod.End);
+                activePeriod.Start.ToUniversalTime(), activePeriod.End.ToUniversalTime());
             }
 
             decimal availableBalance = currentLimit - spentSum;
@@ -588,7 +588,7 @@ namespace telmeRex.Services
                 availableBalance = currentLimit - spentSum - offlineTransactionsSum;
 
                 if (actualizedMask.Transaction != null &&
-                    activePeriod.Start < actualizedMask.Transaction.DateTimeUtc &&
+                    activePeriod.Start.ToUniversalTime() < actualizedMask.Transaction.DateTimeUtc &&
                     !actualizedMask.Transaction.IsFilled)
                 {
                     var differenceSum = (decimal)actualizedMask.SumKop / 100 - actualizedMask.Transaction.Sum;
@@ -601,7 +601,7 @@ namespace telmeRex.Services
                 if (actualizedMask.UncommitedTransaction != null &&
                     actualizedMask.UncommitedTransaction.Error != 5 &&
                     actualizedMask.UncommitedTransaction.Error != 1 &&
-                    activePeriod.Start < actualizedMask.UncommitedTransaction.DateTimeUtc)
+                    activePeriod.Start.ToUniversalTime() < actualizedMask.UncommitedTransaction.DateTimeUtc)
                 {
                     var balance = (decimal)actualizedMask.SumKop / 100;
                     return new CardBalance
@@ -1391,7 +1391,7 @@ namespace telmeRex.Services
                 throw new StaffNullParameterException($"Staff for user {userName} not found", "1");
 
             var period = CalculatedPeriod.GetPeriodByRuleWithTimeUtc(DateTime.Now, (ChargeRule)staff.ChargeRuleId);
-            return await _transactionRepository.GetTransactionPurseSumInPeriodAsync(staff.Id, period.Start, period.End);
+            return await _transactionRepository.GetTransactionPurseSumInPeriodAsync(staff.Id, period.Start.ToUniversalTime(), period.End.ToUniversalTime());
         }
 
         public async Task<long> SaveUserPushTokenAsync(string userName, UserPushTokenCreateModel model)

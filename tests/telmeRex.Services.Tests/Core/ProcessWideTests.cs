@@ -22,14 +22,40 @@ public class ProcessWideTests(CoreFixture fixture) : IClassFixture<CoreFixture>
         var now = DateTime.UtcNow;
         await fixture.AddAsync(new Transaction { StaffId = user.StaffId!.Value, Sum = 50, DateTimeUtc = now, DateCreatedUtc = now });
         using var core = fixture.Compose();
+
+        await InMoscowAsync(() =>
+        {
+            var item = Assert.Single(core.Transactions.GetTransactionsList(user.Name).Items);
+
+            Assert.Equal(now, DateTimeOffset.Parse(item.DateTimeUtc).UtcDateTime, TimeSpan.FromMilliseconds(1));
+            return Task.CompletedTask;
+        });
+    }
+
+    [Fact]
+    public async Task C1_Balance_counts_the_staff_day_on_a_server_in_another_time_zone()
+    {
+        var user = await fixture.AddUserAsync();
+        using var core = fixture.Compose();
+
+        await InMoscowAsync(async () =>
+        {
+            var dayStartUtc = DateTime.Today.ToUniversalTime();
+            await fixture.AddAsync(new Transaction { StaffId = user.StaffId!.Value, Sum = 200, CompensationSum = 50, PurseSum = 150, DateTimeUtc = dayStartUtc.AddMinutes(30), DateCreatedUtc = dayStartUtc });
+
+            Assert.Equal(450m, core.Customers.Get(user.Name).ActualBalance);
+            Assert.Equal(150m, await core.Customers.GetTransactionPurseSumInPeriodAsync(user.Name));
+        });
+    }
+
+    private static async Task InMoscowAsync(Func<Task> test)
+    {
         var timeZone = Environment.GetEnvironmentVariable("TZ");
         Environment.SetEnvironmentVariable("TZ", "Europe/Moscow");
         TimeZoneInfo.ClearCachedData();
         try
         {
-            var item = Assert.Single(core.Transactions.GetTransactionsList(user.Name).Items);
-
-            Assert.Equal(now, DateTimeOffset.Parse(item.DateTimeUtc).UtcDateTime, TimeSpan.FromMilliseconds(1));
+            await test();
         }
         finally
         {
