@@ -2,7 +2,7 @@ using telmeRex.Services.Models;
 
 namespace telmeRex.Services;
 
-public partial interface IService
+public interface IService
 {
     IServiceSettings ServiceSettings { get; }
 }

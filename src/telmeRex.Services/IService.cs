@@ -1,3 +1,0 @@
-namespace telmeRex.Services;
-
-public partial interface IService;
