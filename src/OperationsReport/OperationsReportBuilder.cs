@@ -242,8 +242,8 @@ public static class OperationsReportBuilder
 
     private static bool IsPossibleCancel(DateTime? committedUtc, byte statusId, OrderDeliveryType orderType)
     {
-        const byte canceledStatus = 0;
-        if (statusId != canceledStatus)
+        const byte acceptedStatus = 0;
+        if (statusId != acceptedStatus)
         {
             return false;
         }

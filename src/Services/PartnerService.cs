@@ -11,10 +11,10 @@ namespace telmeRex.Services {
 
 	public class PartnerService : Service, IPartnerService {
 
-		private EmailNotificationRepository er;
+		private EmailNotificationRepository _emailNotificationRepository;
 
 		public PartnerService(IServiceSettings serviceSettings, EmailNotificationRepository emailNotificationRepository) : base(serviceSettings) {
-			er = emailNotificationRepository;
+			_emailNotificationRepository = emailNotificationRepository;
 		}
 
 		public Task CallMeBackAsync(CallMeBackPartnersModel model) {
@@ -25,7 +25,7 @@ namespace telmeRex.Services {
 				$"Имя: {name}" +
 				$"<br><br>Email: <a href=\"mailto:{email}\">{email}</a>" +
 				$"<br><br>Телефон: <a href=\"tel:{phone}\">{phone}</a>";
-			return er.CreateCommonNotificationAsync(ServiceSettings.NotificationSettings.RestaurantManagerMail, body, "Получен запрос на звонок от потенциального партнёра " + model.Name,
+			return _emailNotificationRepository.CreateCommonNotificationAsync(ServiceSettings.NotificationSettings.RestaurantManagerMail, body, "Получен запрос на звонок от потенциального партнёра " + model.Name,
 				ServiceSettings.WebsiteDomain);
 		}
 
@@ -87,7 +87,7 @@ namespace telmeRex.Services {
 				new ActionFile("Договор_" + model.LegalName + ".docx", ms.ToArray())
 			};
 
-			await er.CreateCommonNotificationAsync(ServiceSettings.NotificationSettings.RestaurantManagerMail, body,
+			await _emailNotificationRepository.CreateCommonNotificationAsync(ServiceSettings.NotificationSettings.RestaurantManagerMail, body,
 				"Получен договор на подписание " + model.LegalName, ServiceSettings.WebsiteDomain, null, null, null, null, null, null, "noreply@mailer.example", "", files);
 
 		}

@@ -111,10 +111,10 @@ namespace telmeRex.Services
 
             if (bindingCard != null)
             {
-                var regex1 = new Regex(@"^4.*$");
-                var regex2 = new Regex(@"^5[1-5].*$");
+                var visaRegex = new Regex(@"^4.*$");
+                var masterCardRegex = new Regex(@"^5[1-5].*$");
                 cardExpired =
-                    !(regex1.IsMatch(bindingCard.PAN) || regex2.IsMatch(bindingCard.PAN))
+                    !(visaRegex.IsMatch(bindingCard.PAN) || masterCardRegex.IsMatch(bindingCard.PAN))
                         ? DateTime.ParseExact(bindingCard.Expiration, "yyyyMM", CultureInfo.InvariantCulture).AddMonths(1) < DateTime.UtcNow
                         : false;
             }
@@ -217,10 +217,10 @@ namespace telmeRex.Services
 
             if (bindingCard != null)
             {
-                var regex1 = new Regex(@"^4.*$");
-                var regex2 = new Regex(@"^5[1-5].*$");
+                var visaRegex = new Regex(@"^4.*$");
+                var masterCardRegex = new Regex(@"^5[1-5].*$");
                 cardExpired =
-                    !(regex1.IsMatch(bindingCard.PAN) || regex2.IsMatch(bindingCard.PAN))
+                    !(visaRegex.IsMatch(bindingCard.PAN) || masterCardRegex.IsMatch(bindingCard.PAN))
                         ? DateTime.ParseExact(bindingCard.Expiration, "yyyyMM", CultureInfo.InvariantCulture).AddMonths(1) < DateTime.UtcNow
                         : false;
             }

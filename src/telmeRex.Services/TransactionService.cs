@@ -44,7 +44,7 @@ public class TransactionService(
             Page = page,
             Items = staffTransactions.Select(t =>
             {
-                var OrderItems = string.IsNullOrEmpty(t.OrderItems)
+                var orderItems = string.IsNullOrEmpty(t.OrderItems)
                     ? null
                     : JsonConvert
                         .DeserializeObject<List<Dictionary<string, string>>>(t.OrderItems)
@@ -71,7 +71,7 @@ public class TransactionService(
                     SurchargeSum = -t.SurchargeSum,
                     PurseSum = -t.PurseSum,
                     IsPurseSumPaid = t.IsPurseSumPaid,
-                    OrderItems = OrderItems
+                    OrderItems = orderItems
                 };
             })
         };

@@ -67,8 +67,8 @@ namespace telmeRex.Services.Helpers
         /// </summary>
         private static int GetPrice(string value)
         {
-            const decimal count = 100M;
-            return (int)(value.Replace(".", ",").ParseCurrency() * count)!.Value;
+            const decimal kopecksInRuble = 100M;
+            return (int)(value.Replace(".", ",").ParseCurrency() * kopecksInRuble)!.Value;
         }
 
         private static List<Tuple<string, string>> GetDishParams(ExcelWorksheet worksheet, int row)
