@@ -3,6 +3,7 @@ using telmeRex.Models.Order.Restaurant;
 using telmeRex.PostgreSQL.Restaurant.Contracts;
 using telmeRex.Services.Contracts;
 using telmeRex.Services.Extensions;
+using telmeRex.Shared.Enums;
 using telmeRex.Utils;
 
 namespace telmeRex.Services;
@@ -42,7 +43,7 @@ public class RestaurantOrderService : IRestaurantOrderService
             throw new AccessDeniedException("Access denied", "0002");
         }
 
-        if (existedOrder.Status != 4)
+        if (existedOrder.Status != (byte)OrderStatus.Accepted)
         {
             throw new ValidationParameterException("Order is not in valid status", "0083");
         }
@@ -66,7 +67,7 @@ public class RestaurantOrderService : IRestaurantOrderService
             throw new AccessDeniedException("Access denied", "0002");
         }
 
-        if (existedOrder.Status is not (4 or 6))
+        if (existedOrder.Status is not ((byte)OrderStatus.Accepted or (byte)OrderStatus.Created))
         {
             throw new ValidationParameterException("Order is not in valid status", "0083");
         }
@@ -90,7 +91,7 @@ public class RestaurantOrderService : IRestaurantOrderService
             throw new AccessDeniedException("Access denied", "0002");
         }
 
-        if (existedOrder.Status != 6)
+        if (existedOrder.Status != (byte)OrderStatus.Created)
         {
             throw new ValidationParameterException("Order is not in valid status", "0083");
         }
@@ -112,7 +113,7 @@ public class RestaurantOrderService : IRestaurantOrderService
             throw new AccessDeniedException("Access denied", "0002");
         }
 
-        if (existedOrder.Status != 6)
+        if (existedOrder.Status != (byte)OrderStatus.Created)
         {
             throw new ValidationParameterException("Order is not in valid status", "0083");
         }
@@ -150,7 +151,7 @@ public class RestaurantOrderService : IRestaurantOrderService
             throw new AccessDeniedException("Access denied", "0002");
         }
 
-        if (existedPosition.Order.Status != 6)
+        if (existedPosition.Order.Status != (byte)OrderStatus.Created)
         {
             throw new ValidationParameterException("Order is not in valid status", "0083");
         }
@@ -172,7 +173,7 @@ public class RestaurantOrderService : IRestaurantOrderService
             throw new AccessDeniedException("Access denied", "0002");
         }
 
-        if (position.Order.Status != 6)
+        if (position.Order.Status != (byte)OrderStatus.Created)
         {
             throw new ValidationParameterException("Order is not in valid status", "0083");
         }
