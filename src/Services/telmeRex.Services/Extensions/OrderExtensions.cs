@@ -30,7 +30,7 @@ namespace telmeRex.Services.Extensions
                 },
                 OrderStatus = new CustomerOrderStatusOrderDto
                 {
-                    Status = (int)order.Status,
+                    Status = order.Status,
                     Message = ((OrderState)order.Status).GetEnumDescription()
                 },
                 DeliveryTime = order.Zone.DeliveryTime,
@@ -65,7 +65,7 @@ namespace telmeRex.Services.Extensions
                 },
                 OrderStatus = new CustomerOrderStatusOrderDto
                 {
-                    Status  = (int)order.Status,
+                    Status  = order.Status,
                     Message = ((OrderState)order.Status).GetEnumDescription()
                 },
                 IsTakeAway = order.IsTakeAway,
@@ -93,7 +93,7 @@ namespace telmeRex.Services.Extensions
                 },
                 OrderStatus = new CustomerOrderStatusOrderDto
                 {
-                    Status = (int)order.Status,
+                    Status = order.Status,
                     Message = ((OrderState)order.Status).GetEnumDescription()
                 },
                 IsTakeAway = order.IsTakeAway,
@@ -136,7 +136,7 @@ namespace telmeRex.Services.Extensions
                 },
                 OrderStatus = new CustomerOrderStatusOrderDto
                 {
-                    Status = (int)order.Status,
+                    Status = order.Status,
                     Message = ((OrderState)order.Status).GetEnumDescription()
                 },
                 MinOrderSum = order.IsTakeAway ? order.Restaurant.TakeAwaySettings?.TakeAwayMinOrderSum ?? 0 : order.Zone?.MinOrderSum ?? 0,
@@ -175,7 +175,7 @@ namespace telmeRex.Services.Extensions
                 },
                 OrderStatus = new CustomerOrderStatusOrderDto
                 {
-                    Status = (int)order.Status,
+                    Status = order.Status,
                     Message = ((OrderState)order.Status).GetEnumDescription()
                 },
                 MinOrderSum = order.IsTakeAway ? order.Restaurant.TakeAwaySettings?.TakeAwayMinOrderSum ?? 0 : order.Zone?.MinOrderSum ?? 0,
