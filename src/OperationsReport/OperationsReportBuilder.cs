@@ -20,7 +20,7 @@ public static class OperationsReportBuilder
         DateTime? canceledOrderDate = cancellationTransaction == null
             ? null
             : staff.ToLocal(cancellationTransaction.DateCreatedUtc);
-        var result = new OperationDetailsModel
+        return new OperationDetailsModel
         {
             Id = operation.Id,
             DateTimeLocal = staff.ToLocal(operation.DateTimeUtc),
@@ -74,7 +74,6 @@ public static class OperationsReportBuilder
                     IsPurseSumPaid = operation.Transaction.PurseSum != 0m
                 }
         };
-        return result;
     }
 
     public static PagedList<OperationsReportItemModel> BuildOperationsReport(

@@ -151,9 +151,7 @@ public class RestaurantPromoService : IRestaurantPromoService
 
 
         var updatedPromo = await _repo.UpdatePromoAsync(existedPromo, model);
-        var result = updatedPromo.ConvertPromoDto();
-        
-        return result;
+        return updatedPromo.ConvertPromoDto();
     }
 
     /// <summary>
@@ -180,35 +178,32 @@ public class RestaurantPromoService : IRestaurantPromoService
 
     private string GetTextForMessageTypePromo(RestaurantPromoCreateModel model)
     {
-        var messagePromo = model.Type switch
+        return model.Type switch
         {
             PromoType.Discount => model.Type.GetEnumDescription() + " - " + model.TypeData.Discount + " %",
             PromoType.Gift => model.Type.GetEnumDescription() + " - " + string.Join(", ", model.TypeData.Gifts.Select(x => $"{x.Name} {x.PortionSize} {x.PortionSizeType.GetEnumDescription()}")),
             PromoType.Coupon => model.Type.GetEnumDescription() + " - " + string.Join(", ", model.TypeData.Gifts.Select(x => $"{x.Name} {x.PortionSize} {x.PortionSizeType.GetEnumDescription()}")),
             _ => ""
         };
-        return messagePromo;
     }
 
     private string GetTextForMessageApplicationCondition(RestaurantPromoCreateModel model)
     {
-        var conditionMessage = model.ConditionType switch
+        return model.ConditionType switch
         {
             PromoConditionType.Everytime => model.ConditionType.GetEnumDescription(),
             PromoConditionType.MinSum => $"При заказе от {model.ConditionData.MinOrderSum} рублей",
             _ => ""
         };
-        return conditionMessage;
     }
 
     private string GetTextForMessagePeriodMode(RestaurantPromoCreateModel model)
     {
-        var periodMessage = model.PeriodMode switch
+        return model.PeriodMode switch
         {
             PeriodMode.Always => model.PeriodMode.GetEnumDescription(),
             PeriodMode.Period => "с " + model.DateFrom.Value.ToLongDateString() + " до " + model.DateTo.Value.ToLongDateString(),
             _ => ""
         };
-        return periodMessage;
     }
 }

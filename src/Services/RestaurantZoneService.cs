@@ -85,8 +85,6 @@ public class RestaurantZoneService : IRestaurantZoneService
 
         var zone = await _repo.CreateZoneAsync(model);
         
-        var result = zone.ConvertToZoneDto();
-        
-        return result;
+        return zone.ConvertToZoneDto();
     }
 }

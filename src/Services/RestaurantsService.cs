@@ -86,27 +86,24 @@ public class RestaurantsService : Service
     public IList GetRestaurantsTypes()
     {
         var dbModels = _cateringPointRepository.GetTypes();
-        IList models = dbModels.Select(cpt => new KeyValuePair<int, string>(cpt.Id, cpt.Name)).ToArray();
-        return models;
+        return dbModels.Select(cpt => new KeyValuePair<int, string>(cpt.Id, cpt.Name)).ToArray();
     }
     
     public IList GetSpecialOffersTypes()
     {
         var dbModels = _cateringPointRepository.GetSpecialOffersTypes();
-        IList models = dbModels.Select(cpt => new KeyValuePair<int, string>(cpt.Id, cpt.Name)).ToArray();
-        return models;
+        return dbModels.Select(cpt => new KeyValuePair<int, string>(cpt.Id, cpt.Name)).ToArray();
     }
     
     public IList GetCuisines()
     {
         var dbModels = _cateringPointRepository.GetCuisines();
-        IList models = dbModels.Select(cpt => new MSSQL.Dtos.Restaurants.CuisineModel
+        return dbModels.Select(cpt => new MSSQL.Dtos.Restaurants.CuisineModel
         {
             Id = cpt.Id,
             Name = cpt.Name,
             Icon = $"{ServiceSettings.WebsiteDomain}/images/cuisines/{cpt.Id}.svg"
         }).ToArray();
-        return models;
     }
 
     public IEnumerable<Models.Restaurants.NewRestaurantModel> GetNewRestaurantsForUser(string userName, DateTime fromUtc, int minimum)
@@ -124,7 +121,7 @@ public class RestaurantsService : Service
         var allowedProductIds = GetAllowedProducts(user);
         
         var cateringPointProducts = _cateringPointRepository.GetNewRestaurants(fromUtc, user.Client.CityId, allowedProductIds, minimum).Where(cpp => FilterByGroupProductId(cpp, allowedRestaurantsByProductGroupId));
-        var model = cateringPointProducts.Select(n => new Models.Restaurants.NewRestaurantModel
+        return cateringPointProducts.Select(n => new Models.Restaurants.NewRestaurantModel
         {
             Id = n.CateringPointId, 
             Name = n.CateringPoint.Name, 
@@ -145,15 +142,13 @@ public class RestaurantsService : Service
                 ? n.CateringPoint.GeoRegions.Where(g => !g.IsDeleted).DefaultIfEmpty(null).Min(g => g?.MinSum) 
                 : null
         });
-
-        return model;
     }
 
     public Models.Restaurants.RestaurantInfoModel GetRestaurantInfo(int id)
     {
         var dbModel = _cateringPointRepository.GetCateringPointById(id) ?? throw new Utils.ResultNullParameterException($"Restaurant <{id}> was not found");
         
-        var model = new Models.Restaurants.RestaurantInfoModel
+        return new Models.Restaurants.RestaurantInfoModel
         {
             RestaurantId = dbModel.Id,
             RestaurantName = dbModel.Name,
@@ -162,8 +157,6 @@ public class RestaurantsService : Service
             Inn = dbModel.Client?.INN,
             Ogrn = dbModel.Client?.OGRN
         };
-
-        return model;
     }
 
     public async Task<Models.Restaurants.RestaurantModel> GetRestaurantModelAsync(int id, string userName)
@@ -180,14 +173,12 @@ public class RestaurantsService : Service
             ? new Models.Customer.CompensationPeriodsWithRestaurants(await _staffRepository.GetCompensationRulesAsync(staff.Id, DateTime.UtcNow)) 
             : null;
         
-        var restaurantModel = new Models.Restaurants.RestaurantModel(
+        return new Models.Restaurants.RestaurantModel(
             cateringPoint,
             ServiceSettings.WebsiteDomain,
             staff.СhargeOnWeekends,
             staff.IsMultiCompensation,
             compensationPeriods);
-        
-        return restaurantModel;
     }
 
     public async Task<MSSQL.Dtos.Restaurants.RestaurantDetails> GetRestaurantDetailsAsync(int restaurantId, string userName)
@@ -347,7 +338,7 @@ public class RestaurantsService : Service
             r.Distance = GeoCalculations.CalculateDistance(filter.Latitude, filter.Longitude, r.Latitude, r.Longitude);
         }
         
-        var finalRestaurantListForResponse = RestaurantSorter.Sort(restaurantListForUser, filter.SearchText, filter.SortType)
+        return RestaurantSorter.Sort(restaurantListForUser, filter.SearchText, filter.SortType)
             .Select(x => new MSSQL.Dtos.Restaurants.RestaurantListInfo
             {
                 Id = x.Id,
@@ -368,8 +359,6 @@ public class RestaurantsService : Service
                 IsLockedByCompensation = x.IsLockedByCompensation
             })
             .ToList();
-
-        return finalRestaurantListForResponse;
     }
 
     public Task<IEnumerable<MSSQL.Dtos.Restaurants.CuisineModel>> GetAvailableCuisinesAsync(string username)

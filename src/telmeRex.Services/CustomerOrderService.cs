@@ -415,9 +415,7 @@ public class CustomerOrderService : ICustomerOrderService
             throw new ValidationParameterException("Order is not in valid status", "0083");
         }
 
-        var result = await _repo.DeleteOrderPositionAsync(existedPosition);
-
-        return result;
+        return await _repo.DeleteOrderPositionAsync(existedPosition);
     }
 
     public async Task<CustomerOrderBaseDto> CreateOrderRatingAsync(Guid orderId, CustomerOrderRatingCreateModel model)
@@ -507,7 +505,7 @@ public class CustomerOrderService : ICustomerOrderService
             }
         }
 
-        var result = from dishItem in items.GroupBy(x => x.Id)
+        return from dishItem in items.GroupBy(x => x.Id)
             join dishStateDb in dishDb.DistinctBy(x => x.Id) on dishItem.Key equals dishStateDb.Id
             select new CustomerOrderPositionItem
             {
@@ -516,8 +514,6 @@ public class CustomerOrderService : ICustomerOrderService
                 Price = dishStateDb.Price,
                 Title = dishStateDb.Title
             };
-
-        return result;
     }
     
     private static bool IsValidCategoriesDishesSchedule(IEnumerable<Category> categories, DateTime dateTime)

@@ -406,7 +406,7 @@ namespace telmeRex.Services
             bool isCyleno = ServiceSettings.ClientRestrictionSettings.CylenoClientIds.Contains(staff.ClientId);
             bool isVk = ServiceSettings.ClientRestrictionSettings.VkClientIds.Contains(staff.ClientId);
 
-            var model = new ProfileModel
+            return new ProfileModel
             {
                 Username = userName,
                 FirstName = staff.FirstName,
@@ -430,7 +430,6 @@ namespace telmeRex.Services
                 LogEnable = user.LogEnable,
                 CityOffice = staff.Client.City.Name
             };
-            return model;
         }
 
         public ProfileModel SaveProfile(string userName, ProfileModel model)
@@ -500,7 +499,7 @@ namespace telmeRex.Services
             {
                 return null;
             }
-            var model = new AvailableProductsModel
+            return new AvailableProductsModel
             {
                 IsDeliveryAllowed = client.IsDeliveryAllow,
                 IsJoinDeliveryAllowed = client.AllowJoinDelivery
@@ -516,8 +515,6 @@ namespace telmeRex.Services
                 IsTakeAwayAllowed = client.IsTakeAwayAllow,
                 IsBankCardAllowed = client.IsFizikAllow == true || user.Staff?.AllowToBindCard == true
             };
-
-            return model;
         }
 
         private CardBalance GetCurrentBalance(int staffId)
@@ -638,7 +635,7 @@ namespace telmeRex.Services
                 return Enumerable.Empty<AddressModel>();
             }
 
-            var allowedAddresses = staff.Client.DeliveryAddresses?
+            return staff.Client.DeliveryAddresses?
             .Where(da => da.ProductType == (int)telmeRex.Utils.CateringPointProductType.Delivery && !da.IsDeleted)
             .Select(da => new AddressModel
             {
@@ -647,8 +644,6 @@ namespace telmeRex.Services
                 Address = da.Address,
             })
             .ToList();
-
-            return allowedAddresses;
         }
 
         public void SavePhoneForUserStaff(string phone, string userName)
@@ -795,13 +790,12 @@ namespace telmeRex.Services
                 .Where(t => t != null)
                 .Select(t =>
                 {
-                    var debtOrder = new DebtOrder
+                    return new DebtOrder
                     {
                         Sum = t.PurseSum,
                         Date = t.DateCreatedUtc.ToLocalTime().ToString("O"),
                         RestaurantName = t.CateringPoint.Name
                     };
-                    return debtOrder;
                 });
 
             return new BankSettingsModel
@@ -823,9 +817,8 @@ namespace telmeRex.Services
 
             var period = CalculatedPeriod.GetPeriodByRuleWithTimeUtc(DateTime.Now, (ChargeRule)staff.ChargeRuleId);
 
-            decimal spentSum = _transactionRepository.GetSpentTransactionsSum(staff.Id, period.Start.ToUniversalTime(),
+            return _transactionRepository.GetSpentTransactionsSum(staff.Id, period.Start.ToUniversalTime(),
                 period.End.ToUniversalTime());
-            return spentSum;
         }
 
         public IEnumerable<AllowedRestaurant> GetAllowedRestaurants(string userName)
@@ -896,14 +889,13 @@ namespace telmeRex.Services
                 DateTimeStyles.RoundtripKind);
             var sumDecompositionExData = _paymentOpportunityService.DecompositionForSumByBalancePeriod(staff, sumDateTimeUtcDt, sum);
 
-            var result = new
+            return new
             {
                 DateTimeUtc = sumDecompositionExData.Date.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"),
                 Sum = sumDecompositionExData.Sum,
                 Surcharge = sumDecompositionExData.Surcharge,
                 Compensation = sumDecompositionExData.Sum - sumDecompositionExData.Surcharge
             };
-            return result;
         }
 
         public decimal GetDebtOrdersSum(string userName)

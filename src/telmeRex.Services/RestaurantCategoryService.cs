@@ -114,9 +114,7 @@ namespace telmeRex.Services
 				throw new AccessDeniedException("Access denied", "0002");
 			}
 
-			var result = await _repo.DeleteCategoryAsync(category);
-
-			return result;
+			return await _repo.DeleteCategoryAsync(category);
 		}
 	}
 }

@@ -79,7 +79,7 @@ public class TransactionService(
 
     public static IList GetTransactionTypes()
     {
-        var types = new List<KeyValuePair<byte, string>>
+        return new List<KeyValuePair<byte, string>>
         {
             new((byte)TransactionType.Menu, "Меню"),
             new((byte)TransactionType.Vending, "Вендинг"),
@@ -94,7 +94,6 @@ public class TransactionService(
             new((byte)TransactionType.DeliveryOldPayment, "Оплата доставки"),
             new((byte)TransactionType.DoubleMargin, "Бизнес ланч")
         };
-        return types;
     }
 
     public object Pay(string userName, PaymentModel model)

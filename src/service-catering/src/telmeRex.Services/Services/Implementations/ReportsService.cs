@@ -178,10 +178,8 @@ public class ReportsService : Service, IReportsService
 
         var orderDebits = _alfaRepository.GetAlfaOrderDebts(staff.Id, true, AlfaSettings.SecondsDebitProceed, DateTime.UtcNow);
 
-        var items = OperationsReportBuilder.BuildOperationsReport(
+        return OperationsReportBuilder.BuildOperationsReport(
             page.Items, page.Total, cancellationOperations, staff, ServiceSettings.WebsiteDomain, orderDebits);
-
-        return items;
     }
 
     public async Task<OperationDetailsModel> FindOperationDetails(string userName, int operationId)
