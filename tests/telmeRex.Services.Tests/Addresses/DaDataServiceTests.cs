@@ -17,7 +17,7 @@ public class DaDataServiceTests
     }
 
     [Fact]
-    public async Task P18_SuggestsAnAddress_AndSearchesByTextAndByCoordinates()
+    public async Task SuggestsAnAddress_AndSearchesByTextAndByCoordinates()
     {
         var service = Compose();
 

@@ -12,7 +12,7 @@ namespace telmeRex.Services.Tests.Core;
 public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
 {
     [Fact]
-    public async Task C1_Account()
+    public async Task Account()
     {
         var user = await fixture.AddUserAsync(s => s.BindingCards = [new BindingCard { PAN = "4111********1111", Expiration = "203012" }]);
         var point = await fixture.AddAsync(new CateringPoint { Name = "Cafe", NewId = Guid.NewGuid() });
@@ -43,7 +43,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C2_Profile()
+    public async Task Profile()
     {
         var user = await fixture.AddUserAsync();
         using var core = fixture.Compose();
@@ -66,7 +66,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C3_Avatar()
+    public async Task Avatar()
     {
         var user = await fixture.AddUserAsync();
         using var core = fixture.Compose();
@@ -90,7 +90,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     [Theory]
     [InlineData(20000, 15000)]
     [InlineData(9000, 9000)]
-    public async Task C4_PrivateLimit_CappedAt15000_AndNotificationQueued(decimal asked, decimal expected)
+    public async Task PrivateLimit_CappedAt15000_AndNotificationQueued(decimal asked, decimal expected)
     {
         var user = await fixture.AddUserAsync();
         using var core = fixture.Compose();
@@ -104,7 +104,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C5_ProductsAndAllowedRestaurants()
+    public async Task ProductsAndAllowedRestaurants()
     {
         var point = await fixture.AddAsync(new CateringPoint { Name = "Allowed", Address = "Street 1", NewId = Guid.NewGuid() });
         var user = await fixture.AddUserAsync(client: c =>
@@ -127,7 +127,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C6_PaymentOpportunity()
+    public async Task PaymentOpportunity()
     {
         var point = await fixture.AddAsync(new CateringPoint { Name = "Cafe", NewId = Guid.NewGuid() });
         var user = await fixture.AddUserAsync();
@@ -152,7 +152,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C7_DecompositionUserSum()
+    public async Task DecompositionUserSum()
     {
         var user = await fixture.AddUserAsync();
         using var core = fixture.Compose();
@@ -164,7 +164,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C8_BindTelmerexCard()
+    public async Task BindTelmerexCard()
     {
         var user = await fixture.AddUserAsync(client: c => c.IsCardTelmeRexAllow = true);
         using var core = fixture.Compose();
@@ -178,7 +178,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public void C9_AppConfig()
+    public void AppConfig()
     {
         using var core = fixture.Compose();
 
@@ -186,7 +186,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C10_CancelOrder()
+    public async Task CancelOrder()
     {
         var user = await fixture.AddUserAsync();
         var order = await fixture.AddAsync(new OrderStaff { StaffId = user.StaffId!.Value, OrderType = OrderDeliveryType.Delivery });
@@ -202,7 +202,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C11_PushTokens()
+    public async Task PushTokens()
     {
         var user = await fixture.AddUserAsync();
         using var core = fixture.Compose();
@@ -216,7 +216,7 @@ public class CoreJobTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C17_Partners()
+    public async Task Partners()
     {
         using var core = fixture.Compose();
         var legalName = "OOO Vkusno " + Guid.NewGuid().ToString("N")[..6];

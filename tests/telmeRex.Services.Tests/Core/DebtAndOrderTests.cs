@@ -8,7 +8,7 @@ public class DebtAndOrderTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     [Theory]
     [InlineData(true, 0)]
     [InlineData(false, 150)]
-    public async Task C18_Debt_repayment_leaves_what_the_bank_says_unpaid(bool bankPaysFirst, decimal debtLeft)
+    public async Task Debt_repayment_leaves_what_the_bank_says_unpaid(bool bankPaysFirst, decimal debtLeft)
     {
         var user = await fixture.AddUserAsync(s => s.BindingCards = [new BindingCard { PAN = "4111********1111", Expiration = "203012" }]);
         var orders = new List<AlfaOrder>();
@@ -32,7 +32,7 @@ public class DebtAndOrderTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C19_Order_look_up()
+    public async Task Order_look_up()
     {
         var user = await fixture.AddUserAsync();
         var closedOrderId = Guid.NewGuid();

@@ -16,7 +16,7 @@ public class ProcessWideCollection;
 public class ProcessWideTests(CoreFixture fixture) : IClassFixture<CoreFixture>
 {
     [Fact]
-    public async Task C12_Transaction_times_are_utc_on_a_server_in_another_time_zone()
+    public async Task Transaction_times_are_utc_on_a_server_in_another_time_zone()
     {
         var user = await fixture.AddUserAsync();
         var now = DateTime.UtcNow;
@@ -33,7 +33,7 @@ public class ProcessWideTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C1_Balance_counts_the_staff_day_on_a_server_in_another_time_zone()
+    public async Task Balance_counts_the_staff_day_on_a_server_in_another_time_zone()
     {
         var user = await fixture.AddUserAsync();
         using var core = fixture.Compose();
@@ -65,7 +65,7 @@ public class ProcessWideTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C17_Contract_fills_placeholders_that_share_a_line()
+    public async Task Contract_fills_placeholders_that_share_a_line()
     {
         var folder = Directory.CreateTempSubdirectory().FullName;
         Directory.CreateDirectory(Path.Combine(folder, "Documents"));

@@ -33,7 +33,7 @@ public class ReportsTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C14_Reports()
+    public async Task Reports()
     {
         var (user, payment) = await AddPaymentAsync(o => o.OrderType = OrderDeliveryType.JoinDelivery);
         var other = await fixture.AddUserAsync();

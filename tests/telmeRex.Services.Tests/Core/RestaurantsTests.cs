@@ -22,7 +22,7 @@ public class RestaurantsTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     private static string Names(IEnumerable<RestaurantListInfo> restaurants) => string.Join(" ", restaurants.Select(r => r.Name));
 
     [Fact]
-    public async Task C15_Restaurant_list()
+    public async Task Restaurant_list()
     {
         var city = await fixture.AddAsync(new City { Name = "Kazan" });
         var alpha = await AddPointAsync("Alpha", 1, point: p => (p.City, p.CityId, p.Client) = (null, city.Id, new Client { LegalEntity = "OOO Alpha" }));
@@ -47,7 +47,7 @@ public class RestaurantsTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C16_Dictionaries_and_rating()
+    public async Task Dictionaries_and_rating()
     {
         var type = await fixture.AddAsync(new DicCateringPointType { Name = "Кафе" });
         var offer = await fixture.AddAsync(new DicSpecialOfferType { Id = (int)SpecialOfferType.Gift, Name = "Подарок" });

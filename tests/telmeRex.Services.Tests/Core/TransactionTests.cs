@@ -11,7 +11,7 @@ namespace telmeRex.Services.Tests.Core;
 public class TransactionTests(CoreFixture fixture) : IClassFixture<CoreFixture>
 {
     [Fact]
-    public async Task C12_Transactions()
+    public async Task Transactions()
     {
         var user = await fixture.AddUserAsync();
         var point = await fixture.AddPointAsync("Cafe", p => p.LogoId = 5);
@@ -36,7 +36,7 @@ public class TransactionTests(CoreFixture fixture) : IClassFixture<CoreFixture>
     }
 
     [Fact]
-    public async Task C13_Payments()
+    public async Task Payments()
     {
         var user = await fixture.AddUserAsync(client: c => c.IsQRPaymentAllow = true);
         var fizik = await fixture.AddUserAsync(s => (s.Compensation, s.IsFizik, s.FizikLimit, s.BindingCards) = (300, true, 3000, [new BindingCard { PAN = "4111" }]));

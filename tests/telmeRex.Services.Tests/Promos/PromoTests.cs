@@ -54,7 +54,7 @@ public class PromoTests(PlatformFixture platform) : IClassFixture<PlatformFixtur
     }
 
     [Fact]
-    public async Task P16_promos_are_created_with_a_slack_notice_listed_updated_and_deleted()
+    public async Task Promos_are_created_with_a_slack_notice_listed_updated_and_deleted()
     {
         var manager = Guid.NewGuid();
         var first = await platform.AddRestaurantAsync("Sushi One", manager);
@@ -86,7 +86,7 @@ public class PromoTests(PlatformFixture platform) : IClassFixture<PlatformFixtur
     }
 
     [Fact]
-    public async Task P17_intersections_are_the_actual_promos_of_the_managers_restaurants_in_the_period()
+    public async Task Intersections_are_the_actual_promos_of_the_managers_restaurants_in_the_period()
     {
         var manager = Guid.NewGuid();
         var restaurant = await platform.AddRestaurantAsync("Intersections", manager);
